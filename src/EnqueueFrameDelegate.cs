@@ -1,0 +1,9 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Libs
+{
+    // Api Callback Prototypes
+    [UnmanagedFunctionPointer(CallingConvention.StdCall)]
+    public delegate void EnqueueFrameDelegate(int channel, int deviceId, IntPtr pixels);
+}
