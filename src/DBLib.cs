@@ -307,6 +307,45 @@ namespace Libs
         }
 
         /// <summary>
+        /// Query with its parameters bound as the other Safe* methods bind them; on failure
+        /// lastError is set and null is returned.
+        /// </summary>
+        public DataSet SafeQuery(string sql, Dictionary<string, DbData> param)
+        {
+            lastError = null;
+            if (forceConnection && !Open())
+                return null;
+            if (!IsOpen())
+            {
+                lastError = "DB not open at SafeQuery().";
+                return null;
+            }
+            try
+            {
+                DbDataAdapter dataAdapter = MakeAdapter(sql, conn);
+                foreach (var p in param)
+                {
+                    DbParameter dbParam = dataAdapter.SelectCommand.CreateParameter();
+                    dbParam.ParameterName = p.Key;
+                    dbParam.DbType = p.Value.type;
+                    dbParam.Value = p.Value.param;
+                    dataAdapter.SelectCommand.Parameters.Add(dbParam);
+                }
+                DataSet dataSet = new DataSet();
+                lock (lockObj)
+                {
+                    dataAdapter.Fill(dataSet);
+                }
+                return dataSet;
+            }
+            catch (System.Exception e)
+            {
+                lastError = string.Format("Exception on SafeQuery [Message: {0}] [SQL: {1}]", e.Message, sql);
+                return null;
+            }
+        }
+
+        /// <summary>
         /// Parameter values are applied as given, so DbData's DBNull mapping is what sends nulls.
         /// With checkRes, any row count other than 1 throws, listing the SQL and parameter values.
         /// </summary>

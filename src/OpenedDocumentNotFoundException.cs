@@ -1,0 +1,11 @@
+using System;
+
+namespace Libs
+{
+    public class OpenedDocumentNotFoundException : Exception
+    {
+        public OpenedDocumentNotFoundException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Libs
+{
+    public class RegisteredStoreException : Exception
+    {
+        public RegisteredStoreException(string message) : base(message)
+        {
+        }
+    }
+}
