@@ -728,8 +728,8 @@ namespace Libs
 
         public override string MakeSqlDateTime(System.DateTime datatime)
         {
-            // The format gives day before month and is passed with style 120.
-            return "CONVERT(DATETIME,'" + datatime.ToString("yyyy-dd-MM HH:mm:ss") + "',120)";
+            // Style 120 is the ODBC canonical yyyy-mm-dd hh:mi:ss.
+            return "CONVERT(DATETIME,'" + datatime.ToString("yyyy-MM-dd HH:mm:ss") + "',120)";
         }
 
         public override DbParameter MakeImageParam(string paramName, System.Drawing.Image bitmap)

@@ -13,8 +13,12 @@ namespace Libs
         public int filterId;
         [DataMember]
         public int centralId;
+        /// <summary>
+        /// Starts at the lowest priority: FilterPriority has no 0 member, and the value must
+        /// serialize inside ViewerFilterRestrictionsFacade.
+        /// </summary>
         [DataMember]
-        public FilterPriority priority;
+        public FilterPriority priority = FilterPriority.Minimum;
 
         private string _name;
         [DataMember]
