@@ -764,8 +764,7 @@ namespace Libs
                 {
                     this.format.bitCount = 32;
                 }
-
-                if (fmt == System.Drawing.Imaging.PixelFormat.Format24bppRgb)
+                else if (fmt == System.Drawing.Imaging.PixelFormat.Format24bppRgb)
                 {
                     this.format.bitCount = 24;
                 }
@@ -802,8 +801,8 @@ namespace Libs
                 {
                     for (int x = 0; x < this.rowStride; x++)
                     {
-                        byte b = pSource[y * this.rowStride + x];
-                        this.pixels[y * this.rowStride + x] = b;
+                        byte b = pSource[y * srcData.Stride + x];
+                        this.pixels[(mirror ? this.format.height - 1 - y : y) * this.rowStride + x] = b;
                     }
                 }
 
