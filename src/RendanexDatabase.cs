@@ -336,7 +336,7 @@ namespace Libs
 
                 // The affected-row count is not checked. When no placeholder station exists, the
                 // whole block does nothing.
-                globalDbConn.SafeExecute(sqlInsert, parms);
+                globalDbConn.SafeExecute(sqlInsert, parms, null, false);
             }
 
         }
@@ -1353,9 +1353,9 @@ namespace Libs
                 parms["@v4"] = v4;
 
                 if (delLog != null)
-                    globalDbConn.SafeExecute(sqlInsert, parms, new DbBase.LogDelegate((x) => { delLog(x); }));
+                    globalDbConn.SafeExecute(sqlInsert, parms, new DbBase.LogDelegate((x) => { delLog(x); }), false);
                 else
-                    globalDbConn.SafeExecute(sqlInsert, parms);
+                    globalDbConn.SafeExecute(sqlInsert, parms, null, false);
             }
             catch
             {
