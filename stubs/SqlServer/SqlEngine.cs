@@ -206,7 +206,6 @@ namespace SqlServerStandIn
             if (value is bool) return (bool)value ? 1L : 0L;
             if (value is DateTime) return ((DateTime)value).ToString(DateFormat, CultureInfo.InvariantCulture);
             if (value is decimal) return (double)(decimal)value;
-            if (value is float) return (double)(float)value;
             return value;
         }
 
@@ -320,10 +319,7 @@ namespace SqlServerStandIn
                     List<List<Tok>> args = TSqlScript.Arguments(t, open, out close);
                     string type = TSqlScript.Join(args[0]).ToUpperInvariant();
                     string expr = Translate(args[1]);
-                    string replacement = type.StartsWith("DATE") || type == "SMALLDATETIME" ? "tsql_datetime(" + expr + ")"
-                        : type.StartsWith("INT") || type == "BIGINT" || type == "BIT" ? "CAST(" + expr + " AS INTEGER)"
-                        : type.StartsWith("DECIMAL") || type.StartsWith("NUMERIC") || type == "FLOAT" ? "CAST(" + expr + " AS REAL)"
-                        : "CAST(" + expr + " AS TEXT)";
+                    string replacement = type.StartsWith("DATE") ? "tsql_datetime(" + expr + ")" : "CAST(" + expr + " AS " + type + ")";
                     t.RemoveRange(i, close - i + 1);
                     t.Insert(i, new Tok(TokKind.Word, replacement));
                 }

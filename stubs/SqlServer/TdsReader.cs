@@ -30,11 +30,6 @@ namespace SqlServerStandIn
             byte type = Byte();
             switch (type)
             {
-                case 0x30: return (long)Byte();                                // INT1
-                case 0x34: return (long)BitConverter.ToInt16(Bytes(2), 0);     // INT2
-                case 0x38: return (long)Int();                                 // INT4
-                case 0x7F: return BitConverter.ToInt64(Bytes(8), 0);           // INT8
-                case 0x32: return Byte() != 0;                                 // BIT
                 case 0x26:                                                     // INTN
                     {
                         Byte();
@@ -49,13 +44,6 @@ namespace SqlServerStandIn
                         int n = Byte();
                         return n == 0 ? null : (object)(Byte() != 0);
                     }
-                case 0x6D:                                                     // FLTN
-                    {
-                        Byte();
-                        int n = Byte();
-                        if (n == 0) return null;
-                        return n == 4 ? BitConverter.ToSingle(Bytes(4), 0) : BitConverter.ToDouble(Bytes(8), 0);
-                    }
                 case 0x6F:                                                     // DATETIMN
                     {
                         Byte();
@@ -66,25 +54,6 @@ namespace SqlServerStandIn
                         int days = Int();
                         uint ticks = (uint)Int();
                         return Epoch1900.AddDays(days).AddMilliseconds(Math.Round(ticks * 10 / 3.0));
-                    }
-                case 0x28:                                                     // DATEN
-                    {
-                        int n = Byte();
-                        if (n == 0) return null;
-                        byte[] b = Bytes(3);
-                        return new DateTime(1, 1, 1).AddDays(b[0] | (b[1] << 8) | (b[2] << 16));
-                    }
-                case 0x2A:                                                     // DATETIME2N
-                    {
-                        int scale = Byte();
-                        int n = Byte();
-                        if (n == 0) return null;
-                        byte[] b = Bytes(n);
-                        long units = 0;
-                        for (int i = n - 4; i >= 0; i--)
-                            units = (units << 8) | b[i];
-                        int days = b[n - 3] | (b[n - 2] << 8) | (b[n - 1] << 16);
-                        return new DateTime(1, 1, 1).AddDays(days).AddTicks(units * (long)Math.Pow(10, 7 - scale));
                     }
                 case 0x6A:                                                     // DECIMALN
                 case 0x6C:                                                     // NUMERICN
@@ -101,12 +70,6 @@ namespace SqlServerStandIn
                         decimal d = new decimal(BitConverter.ToInt32(full, 0), BitConverter.ToInt32(full, 4), BitConverter.ToInt32(full, 8), !positive, (byte)scale);
                         return d;
                     }
-                case 0x24:                                                     // GUID
-                    {
-                        Byte();
-                        int n = Byte();
-                        return n == 0 ? null : new Guid(Bytes(16)).ToString();
-                    }
                 case 0xE7:                                                     // NVARCHAR
                 case 0xEF:                                                     // NCHAR
                 case 0xA7:                                                     // VARCHAR
@@ -117,23 +80,6 @@ namespace SqlServerStandIn
                         byte[] b = max == 0xFFFF ? Plp() : ShortLenBytes();
                         if (b == null) return null;
                         return type == 0xE7 || type == 0xEF ? Encoding.Unicode.GetString(b) : Encoding.GetEncoding(1252).GetString(b);
-                    }
-                case 0xA5:                                                     // VARBINARY
-                case 0xAD:                                                     // BINARY
-                    {
-                        ushort max = UShort();
-                        return max == 0xFFFF ? Plp() : ShortLenBytes();
-                    }
-                case 0x22:                                                     // IMAGE
-                case 0x23:                                                     // TEXT
-                case 0x63:                                                     // NTEXT
-                    {
-                        Int();
-                        if (type != 0x22) Bytes(5);
-                        int n = Int();
-                        if (n == -1) return null;
-                        byte[] b = Bytes(n);
-                        return type == 0x22 ? (object)b : type == 0x63 ? Encoding.Unicode.GetString(b) : Encoding.GetEncoding(1252).GetString(b);
                     }
                 default:
                     throw new SqlError(8016, "The parameter type 0x" + type.ToString("X2") + " is not supported here.");

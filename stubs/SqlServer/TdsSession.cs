@@ -205,11 +205,19 @@ namespace SqlServerStandIn
                 return;
             }
             List<KeyValuePair<string, object>> parms = new List<KeyValuePair<string, object>>();
-            while (!r.AtEnd && r.Peek() != 0xFF && r.Peek() != 0x80)
+            try
             {
-                string name = r.Chars(r.Byte());
-                r.Byte(); // status flags
-                parms.Add(new KeyValuePair<string, object>(name, r.TypedValue()));
+                while (!r.AtEnd && r.Peek() != 0xFF && r.Peek() != 0x80)
+                {
+                    string name = r.Chars(r.Byte());
+                    r.Byte(); // status flags
+                    parms.Add(new KeyValuePair<string, object>(name, r.TypedValue()));
+                }
+            }
+            catch (SqlError e)
+            {
+                Send(reply.Error(e.Number, 16, e.Message).Done(TokenWriter.DoneError, 0, 0, 0xFE));
+                return;
             }
             string sql = parms.Count > 0 ? parms[0].Value as string : null;
             Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
