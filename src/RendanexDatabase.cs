@@ -286,8 +286,8 @@ namespace Libs
                 devParms["@devPassw"] = new DbData(passw ?? string.Empty, DbType.AnsiString);
                 // This insert names no columns, so the values must follow the Device table's
                 // column order: serial, type, IP, user, password, name, port, active. A null port
-                // is formatted as an empty string, which leaves an empty slot in the VALUES list.
-                sqlInsert = String.Format("If not exists (select deviceId from [Device] where DeviceType={0} and SerialNumber=@devSerial) insert into [Device] Values(@devSerial,{0},@devIp,@devUser,@devPassw,@devName,{1},{2})", ((int)devType).ToString(), port, Convert.ToInt32(active));
+                // is written as NULL.
+                sqlInsert = String.Format("If not exists (select deviceId from [Device] where DeviceType={0} and SerialNumber=@devSerial) insert into [Device] Values(@devSerial,{0},@devIp,@devUser,@devPassw,@devName,{1},{2})", ((int)devType).ToString(), port?.ToString() ?? "NULL", Convert.ToInt32(active));
             }
 
             int lastId = -1;
@@ -393,7 +393,7 @@ namespace Libs
             DataSet ds = globalDbConn.SafeQuery(query, parms);
 
             if (ds == null || ds.Tables[0] == null || ds.Tables[0].Rows.Count < 1)
-                throw new DataException(String.Format("Error querying device by name. Device Name: {0} -  Message : [{1}]", devName.ToString(), globalDbConn.GetLastError()));
+                throw new DataException(String.Format("Error querying device by name. Device Name: {0} -  Message : [{1}]", devName, globalDbConn.GetLastError()));
 
 
             return Convert.ToInt32(ds.Tables[0].Rows[0][deviceId]);
@@ -619,9 +619,8 @@ namespace Libs
                 }
 
                 sql = "Select * from [POS]";
-                // "where" is emitted only for these two conditions, and the station clause is
-                // appended after it when stationId is known.
-                if (onlyActive || !string.IsNullOrWhiteSpace(StationCode))
+                // "where" is emitted when the active clause or the station clause follows.
+                if (onlyActive || stationId != -1)
                     sql = string.Format("{0} where", sql);
 
                 if (onlyActive)
@@ -850,7 +849,7 @@ namespace Libs
                                          INSERT INTO Station (InstallCode, StationCode) Values ('', @stCode);
                                          END";
 
-            globalDbConn.SafeExecute(sql, parms);
+            globalDbConn.SafeExecute(sql, parms, null, false);
             // This runs only when no POS row points at any existing station. In that case every
             // POS is attached to this station, which covers a single-station setup being
             // registered for the first time.
@@ -859,7 +858,7 @@ namespace Libs
                                          Update POS set StationID = (SELECT StationId from Station WHERE StationCode = @stCode);
                                          END";
 
-            globalDbConn.SafeExecute(sql, parms);
+            globalDbConn.SafeExecute(sql, parms, null, false);
         }
         
         public int GetStationsCount()
@@ -1413,19 +1412,21 @@ namespace Libs
             // The code is also stored as NULL in that case, so rows inserted here can be found
             // again.
             string where = string.IsNullOrWhiteSpace(op.code) ? " IS NULL" : string.Format(" = @V2");
+            // The same holds for a negative storeId, stored as NULL below.
+            string storeWhere = storeId < 0 ? " IS NULL" : " = @V3";
 
             // This is an upsert keyed on name, code and store. Descriptive fields are overwritten
             // on every call. The final SELECT returns the id in both branches.
-            string sql = string.Format(@"IF NOT EXISTS (Select operatorid from OPERATOR where Name = @V1 and Code{0} and StoreId = @V3)
+            string sql = string.Format(@"IF NOT EXISTS (Select operatorid from OPERATOR where Name = @V1 and Code{0} and StoreId{1})
 			                        BEGIN
 		                                INSERT INTO OPERATOR (Name, Code, StoreId, Gender, MaritalStatus, AgeRange, ChildrenNumber, StartDate, AdmissionDate, Position) Values (@V1, @V2, @V3, @V4, @V5, @V6, @V7, @V8, @V9, @V10);
 			                        END
                                  ELSE
                             BEGIN 
                                 UPDATE OPERATOR SET Gender = @V4, MaritalStatus = @V5, AgeRange = @V6, ChildrenNumber = @V7, StartDate = @V8, AdmissionDate = @V9, Position = @V10
-                                where Name = @V1 and Code{0} and StoreId = @V3
+                                where Name = @V1 and Code{0} and StoreId{1}
                             END
-                                Select operatorId from OPERATOR WHERE Name = @V1 and Code{0} and StoreId = @V3", where);
+                                Select operatorId from OPERATOR WHERE Name = @V1 and Code{0} and StoreId{1}", where, storeWhere);
 
             Dictionary<string, DbData> ps = new Dictionary<string, DbData>();
 
@@ -1523,6 +1524,7 @@ namespace Libs
             // This matches InsertOrUpdateOperator's rule: a blank code is matched as IS NULL and
             // stored as NULL.
             string where = string.IsNullOrWhiteSpace(code) ? " IS NULL" : string.Format(" = @V2", code);
+            string storeWhere = storeid < 0 ? " IS NULL" : " = @V3";
 
             // Any detail type other than Customer or Operator is written to the Supervisor table.
             string tableName = dtType == DetailTypes.Customer ? "Customer" : (dtType == DetailTypes.Operator ? "Operator" : "Supervisor");
@@ -1534,11 +1536,11 @@ namespace Libs
             // and code alone, so @V3 is added only for operators.
             if (dtType == DetailTypes.Operator)
             {
-                sql = string.Format(@"IF NOT EXISTS (Select {1} from {2} where Name = @V1 and Code{0} and StoreId = @V3)
+                sql = string.Format(@"IF NOT EXISTS (Select {1} from {2} where Name = @V1 and Code{0} and StoreId{3})
 			                            BEGIN
 		                                    INSERT INTO {2} (Name, Code, StoreId) Values (@V1, @V2, @V3);
 			                            END
-                                SELECT {1} from {2} where Name = @V1 and Code{0} and StoreId = @V3", where, columnname, tableName);
+                                SELECT {1} from {2} where Name = @V1 and Code{0} and StoreId{3}", where, columnname, tableName, storeWhere);
             }
             else
             {

@@ -74,6 +74,7 @@ namespace Libs.Tests
             Assert.Equal("D1", first.Device.serial);
             Assert.Equal("Mercado", first.PosType.name);
             Assert.Equal(new[] { 1, 2 }, db.GetRegisteredPos(true, null, station, false).Select(p => p.PosNo));
+            Assert.Equal(new[] { 1, 3 }, db.GetRegisteredPos(false, null, station).Select(p => p.PosNo));
             Assert.Equal(4, db.GetRegisteredPos(false, null, null, true, false).Count);
             Assert.Null(db.GetRegisteredPos(false, null, null, true, false)[0].Device);
             Assert.Throws<Exception>(() => db.GetRegisteredPos(true, "unknown"));
@@ -149,6 +150,7 @@ namespace Libs.Tests
             Assert.Equal(-1, db.FindDevice("nope"));
             Assert.Equal(dvr, db.GetDeviceIdByName("dev D1"));
             Assert.Throws<DataException>(() => db.GetDeviceIdByName("nope"));
+            Assert.Throws<DataException>(() => db.GetDeviceIdByName(null));
             Assert.Throws<DataException>(() => db.GetDeviceById(99));
             Assert.Throws<Exception>(() => Device("D1"));
             Assert.Throws<ArgumentException>(() => db.TryInsertDevice(DeviceTypes.DVR, " ", "x", true));
@@ -161,8 +163,11 @@ namespace Libs.Tests
             Assert.Equal(1, db.ActivateOrDeactivateDevice(dvr, true));
             Assert.Equal(0, db.ActivateOrDeactivateDevice(99, true));
 
+            db.TryInsertDevice(DeviceTypes.IPCam, "CAM-700", "Corredor", true, "10.0.0.7", "u", "p");
+            Assert.Equal(-1, db.GetDeviceById(db.FindDevice("CAM-700")).port);
+
             List<Device> all = db.GetDevicesFromDB();
-            Assert.Equal(2, all.Count);
+            Assert.Equal(3, all.Count);
             Assert.Null(all.Single(x => x.serial == "B1").ip);
         }
 
@@ -215,7 +220,11 @@ namespace Libs.Tests
             Assert.Equal(st.id, db.GetStationFromCode("st-a").id);
             Assert.Null(db.GetStationFromCode("none"));
             Assert.Equal("ST-A", db.GetStationFromId(st.id).code);
-            Assert.Throws<Exception>(() => db.CheckAndAddSerial("ST-A"));
+
+            db.CheckAndAddSerial("ST-A");
+            db.CheckAndAddSerial("ST-B");
+            Assert.Equal(new[] { "ST-A", "ST-B" }, db.GetStations().Select(s => s.code));
+            Assert.Equal(st.id, db.GetStationFromPosId(pos));
         }
 
         [Fact]
@@ -334,6 +343,10 @@ namespace Libs.Tests
             Assert.Equal(db.AddPosition("Caixa"), db.AddPosition("caixa"));
             Assert.NotEqual(db.AddPosition("Fiscal"), db.AddPosition("Caixa"));
             Assert.Throws<ArgumentNullException>(() => db.InsertOrUpdateOperator(new Operator(0, " ", true), 1));
+
+            Operator noStore = new Operator(0, "Eva", true, "104");
+            Assert.Equal(db.InsertOrUpdateOperator(noStore), db.InsertOrUpdateOperator(noStore));
+            Assert.Equal(2, raw.Query("SELECT COUNT(*) FROM Operator").Tables[0].Rows[0][0]);
         }
 
         [Fact]
@@ -348,7 +361,9 @@ namespace Libs.Tests
             Assert.Equal(oper, db.InsertPersonAndGetId("Ana", "10", DetailTypes.Operator, 2));
             Assert.NotEqual(customer, db.InsertPersonAndGetId("Joao", "78", DetailTypes.Customer));
             Assert.Equal(DBNull.Value, raw.Query("SELECT Code FROM Supervisor").Tables[0].Rows[0][0]);
-            Assert.Throws<Exception>(() => db.InsertPersonAndGetId("Sem loja", "1", DetailTypes.Operator));
+            int noStore = db.InsertPersonAndGetId("Eva", "104", DetailTypes.Operator);
+            Assert.Equal(noStore, db.InsertPersonAndGetId("Eva", "104", DetailTypes.Operator));
+            Assert.Equal(2, raw.Query("SELECT COUNT(*) FROM Operator").Tables[0].Rows[0][0]);
             Assert.Throws<ArgumentNullException>(() => db.InsertPersonAndGetId("", "1", DetailTypes.Customer));
         }
 
