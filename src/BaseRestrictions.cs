@@ -661,10 +661,9 @@ namespace Libs
             //Produtos
             isNotFirst = MatchSimpleFilterProducts(sql, out sql, isNotFirst);
 
-            if (!string.IsNullOrWhiteSpace(sql))
+            if (isNotFirst)
             {
-                // Closes the outer group left open by the first builder that wrote one. It is
-                // appended whenever the result is non-blank.
+                // Closes the outer group left open by the first builder that wrote one.
                 sql += ")";
             }
 
@@ -958,10 +957,15 @@ namespace Libs
                 else
                 {
                     // When a minimum is present, its parenthesis is still open and the maximum
-                    // joins it. The ")" written after the maximum then closes the pair.
+                    // joins it. The ")" written after the maximum then closes the pair. Without a
+                    // minimum it narrows a method list like the minimum does.
                     if (MinimumValue > 0)
                     {
                         resSql += " and ";
+                    }
+                    else if (isPayment)
+                    {
+                        resSql += " and( ";
                     }
                     else
                     {

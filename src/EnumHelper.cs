@@ -53,15 +53,13 @@ namespace Libs
                 throw new ArgumentException("T must be an enumerated type");
             }
             
-            T obj = Enum.GetValues(tp).OfType<T>().ToList().Where(x => (GetEnumDescription<T>(x) as string) == s).FirstOrDefault();
-            // For an enum, T is a value type, so FirstOrDefault returns the default value instead
-            // of null and this check never triggers; a description that is not found yields the
-            // zero value.
+            // The values are boxed so that a description no member has gives null.
+            object obj = Enum.GetValues(tp).OfType<T>().ToList().Where(x => (GetEnumDescription<T>(x) as string) == s).Cast<object>().FirstOrDefault();
             if (obj == null)
             {
                 throw new ArgumentException(string.Format("Can't parse the value of {0}", s));
             }
-            return obj;
+            return (T)obj;
         }
         
     }

@@ -53,7 +53,7 @@ namespace Libs
         [Description("Cancela item")] GCMsgTypeCancelItem = 64,
         [Description("Cancela item - Desc")] GCMsgTypeCancelItemDesc = 65,
         [Description("Diferença do item")] GCMsgTypeItemDiff = 66,
-        [Description("iferença do item - Desc")] GCMsgTypeItemDiffDesc = 67,
+        [Description("Diferença do item - Desc")] GCMsgTypeItemDiffDesc = 67,
         [Description("Forma de Pagamento")] GCMsgTypePayment = 68,
         [Description("Cancela Pagamento")] GCMsgTypeCancelPayment = 69,
         [Description("Diferença EX do item")] GCMsgTypeItemDiffEx = 70,

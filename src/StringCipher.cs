@@ -6,8 +6,9 @@ using System.Text;
 namespace Libs
 {
     /// <summary>
-    /// Password-based AES encryption: a key derived with Rfc2898DeriveBytes from the pass phrase
-    /// and a random salt; salt, IV and ciphertext are returned together in Base64.
+    /// Password-based AES encryption: key and IV are both derived with Rfc2898DeriveBytes from the
+    /// pass phrase and a fixed salt, so the same text and pass phrase always give the same
+    /// ciphertext, returned in Base64.
     /// </summary>
     public static class StringCipher
     {
@@ -16,19 +17,13 @@ namespace Libs
 
         public static string Encrypt(string plainText, string passPhrase)
         {
-            byte[] salt = new byte[SaltSize];
-            using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
-                rng.GetBytes(salt);
-
-            using (Rfc2898DeriveBytes password = new Rfc2898DeriveBytes(passPhrase, salt, DerivationIterations))
+            using (Rfc2898DeriveBytes password = new Rfc2898DeriveBytes(passPhrase, new byte[SaltSize], DerivationIterations))
             using (Aes aes = Aes.Create())
             {
                 aes.Key = password.GetBytes(32);
-                aes.GenerateIV();
+                aes.IV = password.GetBytes(16);
                 using (MemoryStream ms = new MemoryStream())
                 {
-                    ms.Write(salt, 0, salt.Length);
-                    ms.Write(aes.IV, 0, aes.IV.Length);
                     using (CryptoStream cs = new CryptoStream(ms, aes.CreateEncryptor(), CryptoStreamMode.Write))
                     {
                         byte[] plainBytes = Encoding.UTF8.GetBytes(plainText);

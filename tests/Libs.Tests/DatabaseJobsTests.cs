@@ -182,8 +182,7 @@ namespace Libs.Tests
 
             string number = db.GetLicenseHardwareNumber("B1");
 
-            Assert.StartsWith("B1S2S3", number);
-            Assert.Equal(80, Convert.FromBase64String(number.Substring(6)).Length);
+            Assert.Equal("B1S2S3" + SoftKey.GetHardwareSignature(), number);
         }
 
         [Fact]
@@ -238,7 +237,7 @@ namespace Libs.Tests
             Assert.Equal("", db.GetStationCodeFromPosId(pos));
             Assert.Equal("", db.GetStations()[0].code);
             db.UpdateStationCode(station);
-            Assert.Equal(80, Convert.FromBase64String(db.GetStationFromId(station).code).Length);
+            Assert.Equal(station, db.GetStationFromCode(SoftKey.GetHardwareSignature()).id);
             Assert.Throws<IndexOutOfRangeException>(() => db.GetStationFromPosId(99));
 
             Assert.Equal(new[] { "Centro", "Vazia" }, db.GetStoreList().Select(s => s.Name));

@@ -33,6 +33,9 @@ namespace Libs.Tests
             Assert.Equal(" and ((dt.DetailType = 15 or dt.DetailType = 17 or dt.DetailType=18) or( dt.DetailType = 21) or( dt.DetailType = 23 or dt.DetailType = 24) and( dt.ProductId = '789' or dt.Name LIKE '%O''Neil%'))",
                 items.AddDetailRestrictionsToFilterSql("", null));
             Assert.Equal("", new BaseRestrictions().AddDetailRestrictionsToFilterSql("", null));
+            BaseRestrictions posOnly = new BaseRestrictions { OperName = "Ana" };
+            posOnly.PosList.Add(3);
+            Assert.Equal("where dt.EventId > 0 ", posOnly.AddDetailRestrictionsToFilterSql("where dt.EventId > 0 ", null));
         }
 
         [Fact]
@@ -47,6 +50,11 @@ namespace Libs.Tests
             BaseRestrictions range = new BaseRestrictions { MinimumValue = 5m, MaximumValue = 20m };
             range.MatchSimpleFilterPayment("", out sql, false);
             Assert.Equal(" and (((dt.Value >= 5 and dt.Value <= 20) and (dt.DetailType = 25))", sql);
+
+            BaseRestrictions max = new BaseRestrictions { MaximumValue = 100m };
+            max.PaymentMethods.Add("PIX");
+            max.MatchSimpleFilterPayment("", out sql, false);
+            Assert.Equal(" and ((( dt.Name LIKE '%PIX%') and( dt.Value <= 100) and (dt.DetailType = 25))", sql);
 
             BaseRestrictions returned = new BaseRestrictions { OnlyReturnedPayments = true };
             returned.MatchSimpleFilterPayment("X", out sql, true);

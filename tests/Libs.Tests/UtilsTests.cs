@@ -52,7 +52,8 @@ namespace Libs.Tests
             Assert.Equal("Alta", EnumHelper.GetEnumDescription(FilterPriority.High));
             Assert.Equal("RealTimeFilter", EnumHelper.GetEnumDescription(FilterType.RealTimeFilter));
             Assert.Equal(FilterPriority.Medium, EnumHelper.GetEnumByDescription<FilterPriority>(" Média "));
-            Assert.Equal((FilterPriority)0, EnumHelper.GetEnumByDescription<FilterPriority>("nenhuma"));
+            Assert.Throws<ArgumentException>(() => EnumHelper.GetEnumByDescription<FilterPriority>("Urgente"));
+            Assert.Equal(GCMsgType.GCMsgTypeItemDiffDesc, EnumHelper.GetEnumByDescription<GCMsgType>("Diferença do item - Desc"));
             Assert.Throws<ArgumentException>(() => EnumHelper.GetEnumDescription(5));
             Assert.Throws<ArgumentException>(() => EnumHelper.GetEnumByDescription<int>("5"));
         }
@@ -113,11 +114,9 @@ namespace Libs.Tests
             Assert.Matches("^([0-9A-F]{12,})?$", SoftKey.GetMacAddress());
 
             string sig1 = SoftKey.GetHardwareSignature();
-            string sig2 = SoftKey.GetHardwareSignature();
-            // salt (16) + IV (16) + the 32-character hash padded to 48 bytes.
-            Assert.Equal(80, Convert.FromBase64String(sig1).Length);
-            Assert.NotEqual(sig1, sig2);
-            Assert.Equal(80, Convert.FromBase64String(SoftKey.OLDGetHardwareSignature()).Length);
+            // the 32-character hash padded to 48 bytes.
+            Assert.Equal(48, Convert.FromBase64String(sig1).Length);
+            Assert.Equal(sig1, SoftKey.GetHardwareSignature());
         }
     }
 }
