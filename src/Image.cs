@@ -192,8 +192,9 @@ namespace Libs
                 return false;
             }
 
-            // Create gave this image the same dimensions, so both buffers have the same length.
-            Array.Copy(imageIn.pixels, this.pixels, imageIn.pixels.Length);
+            // Create gave this image the same dimensions; the source buffer may be longer (it only
+            // grows in LoadFromBitmapOld), so only the image's size is copied.
+            Array.Copy(imageIn.pixels, this.pixels, this.pixels.Length);
             return true;
         }
 
@@ -420,8 +421,8 @@ namespace Libs
                 // row up, and each destination row moves one pixel right. In the 4x2 example s0 is
                 // 4 and destination row 0 reads offsets 4 and 0.
                 case 270:
-                    fmt.width = format.height * multiLine;
-                    fmt.height = format.width;
+                    fmt.width = format.height;
+                    fmt.height = format.width * multiLine;
                     dstXStride = -rowStride;
                     dstYStride = xStride;
                     s0 = (format.height - 1) * rowStride;
@@ -432,10 +433,11 @@ namespace Libs
 
             // The start moves to where the last destination row would begin and the row step
             // changes sign, so rows come out in reverse order. With rotate 0, multiLine 1 and
-            // height 2, s0 becomes rowStride and dstYStride becomes -rowStride.
+            // height 2, s0 becomes rowStride and dstYStride becomes -rowStride. Rows are read at
+            // (y / multiLine), so the start is the last source row, not the last destination row.
             if (flipY)
             {
-                s0 = (fmt.height - 1) * dstYStride + s0;
+                s0 = (fmt.height / multiLine - 1) * dstYStride + s0;
                 dstYStride = -dstYStride;
             }
 

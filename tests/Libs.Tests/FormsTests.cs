@@ -42,6 +42,13 @@ namespace Libs.Tests
             Assert.True(img.WriteToPictureBox(box, false, 1, 8));
             Assert.Equal(PixelFormat.Format8bppIndexed, box.Image.PixelFormat);
             Assert.False(img.WriteToPictureBox(null, false, 1, -1));
+
+            Assert.True(img.WriteToPictureBox(box, false, 2, -1, 270));
+            Assert.Equal(new Size(3, 8), box.Image.Size);
+            Assert.Equal(Color.FromArgb(8, 8, 8), ((Bitmap)box.Image).GetPixel(0, 1));
+            Assert.True(img.WriteToPictureBox(box, true, 2, -1, 0));
+            Assert.Equal(new Size(4, 6), box.Image.Size);
+            Assert.Equal(Color.FromArgb(4, 4, 4), ((Bitmap)box.Image).GetPixel(0, 3));
         }
 
         [Fact]

@@ -120,6 +120,9 @@ namespace Libs.Tests
             Assert.Equal(new byte[] { 4, 1, 5, 2, 6, 3 }, Export(Gray3x2(), 2, 3, gray, rotate: -90));
             Assert.Equal(new byte[] { 4, 5, 6, 1, 2, 3 }, Export(Gray3x2(), 3, 2, gray, flipY: true));
             Assert.Equal(new byte[] { 1, 2, 3, 1, 2, 3, 4, 5, 6, 4, 5, 6 }, Export(Gray3x2(), 3, 4, gray, multiLine: 2));
+            Assert.Equal(new byte[] { 4, 1, 4, 1, 5, 2, 5, 2, 6, 3, 6, 3 }, Export(Gray3x2(), 2, 6, gray, multiLine: 2, rotate: 270));
+            Assert.Equal(new byte[] { 4, 5, 6, 4, 5, 6, 1, 2, 3, 1, 2, 3 }, Export(Gray3x2(), 3, 4, gray, flipY: true, multiLine: 2));
+            Assert.Equal(new byte[] { 1, 4, 1, 4, 2, 5, 2, 5, 3, 6, 3, 6 }, Export(Gray3x2(), 2, 6, gray, flipY: true, multiLine: 2, rotate: 90));
         }
 
         [Fact]
@@ -180,6 +183,9 @@ namespace Libs.Tests
 
             Assert.True(img.LoadFromBitmapOld(FilledBitmap(3, 2, PixelFormat.Format8bppIndexed, new byte[] { 1, 2, 3, 4, 5, 6 })));
             Assert.Equal(8, img.format.bitCount);
+            Libs.Image copy = new Libs.Image();
+            Assert.True(copy.Clone(img));
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6 }, copy.pixels);
             Assert.False(img.LoadFromBitmapOld(new Bitmap(2, 2, PixelFormat.Format16bppRgb565)));
         }
 
