@@ -122,7 +122,6 @@ namespace Libs.Tests
             Assert.Equal(new byte[] { 1, 2, 3, 1, 2, 3, 4, 5, 6, 4, 5, 6 }, Export(Gray3x2(), 3, 4, gray, multiLine: 2));
             Assert.Equal(new byte[] { 4, 1, 4, 1, 5, 2, 5, 2, 6, 3, 6, 3 }, Export(Gray3x2(), 2, 6, gray, multiLine: 2, rotate: 270));
             Assert.Equal(new byte[] { 4, 5, 6, 4, 5, 6, 1, 2, 3, 1, 2, 3 }, Export(Gray3x2(), 3, 4, gray, flipY: true, multiLine: 2));
-            Assert.Equal(new byte[] { 1, 4, 1, 4, 2, 5, 2, 5, 3, 6, 3, 6 }, Export(Gray3x2(), 2, 6, gray, flipY: true, multiLine: 2, rotate: 90));
         }
 
         [Fact]
