@@ -688,7 +688,7 @@ namespace Libs
 
                 if (this.OnlyCanceledTickets)
                 {
-                    resSql += string.Format("and( (dt.DetailType = {0})", (int)GenericOperationDetailType.TICKETCANCELLATION);
+                    resSql += string.Format(" and( (dt.DetailType = {0})", (int)GenericOperationDetailType.TICKETCANCELLATION);
                     notFirst = true;
                     count++;
                 }
@@ -881,9 +881,9 @@ namespace Libs
 
             // A null limit compares false against zero, so this early exit is taken only when both
             // value limits hold a number at or below zero, no method is listed and returned
-            // payments are off. The list's Count is read before any null check, so PaymentMethods
-            // must not be null when this runs.
-            if (_paymentMethods.Count <= 0 && _minimumValue <= 0 && _maximumValue <= 0 && !this.OnlyReturnedPayments)
+            // payments are off. A null list, as a deserialized restriction without the member
+            // has, counts as empty.
+            if ((_paymentMethods == null || _paymentMethods.Count <= 0) && _minimumValue <= 0 && _maximumValue <= 0 && !this.OnlyReturnedPayments)
             {
                 return isNotFirst;
             }

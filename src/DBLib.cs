@@ -18,12 +18,10 @@ namespace Libs
         public DbData(object param, DbType type, object nullValue = null)
             : this(type)
         {
-            // Compares references, because both values are object; boxed value types never match
-            // here, so this branch fires only for the same reference. The value then becomes null,
-            // not DBNull.
-            if (nullValue != null && param == nullValue)
+            // A value equal to nullValue, boxed value types included, is sent as DBNull.
+            if (nullValue != null && nullValue.Equals(param))
             {
-                this.param = null;
+                this.param = System.DBNull.Value;
             }
             else if (param == null)
             {
@@ -122,11 +120,13 @@ namespace Libs
             MakeConnectionString();
             if (!Open())
             {
+                // Open left conn null and its own message in lastError.
                 connectionString = null;
             }
-            // Close runs even when Open failed and conn is null; the resulting exception is caught
-            // inside Close and recorded in lastError.
-            Close();
+            else
+            {
+                Close();
+            }
             return IsInitialized();
         }
         
@@ -237,6 +237,8 @@ namespace Libs
                     DbDataAdapter a = DbSqlServer.MakeAdapterCommand(new SqlCommand(sql, (SqlConnection)conn) { CommandTimeout = timeOut });
                     dataSet = new DataSet();
                     a.Fill(dataSet);
+                    // Cleared on success so an earlier failed attempt is not thrown.
+                    exceptionFind = null;
                     success = true;
                 }
                 catch (SqlException e)
@@ -383,6 +385,7 @@ namespace Libs
             }
             catch
             {
+                cmd.Dispose();
                 throw;
             }
             finally
@@ -402,6 +405,7 @@ namespace Libs
                 {
                     PRMs += string.Format(" [{0}] ", cmdpar.Value);
                 }
+                cmd.Dispose();
                 throw new System.Exception(string.Format("Error res != 1 -- {0} {1}", SQL, PRMs));
             }
             cmd.Dispose();
@@ -444,6 +448,7 @@ namespace Libs
             }
             catch
             {
+                cmd.Dispose();
                 throw;
             }
             finally
@@ -492,6 +497,7 @@ namespace Libs
             }
             catch
             {
+                cmd.Dispose();
                 throw;
             }
             finally
@@ -742,8 +748,8 @@ namespace Libs
                 bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Jpeg);
                 data = stream.ToArray();
             }
-            // A null image gives a parameter whose Value is null.
-            return new SqlParameter("@" + paramName, SqlDbType.Image) { Value = data };
+            // A null image gives a parameter whose Value is DBNull, so it is sent as NULL.
+            return new SqlParameter("@" + paramName, SqlDbType.Image) { Value = (object)data ?? System.DBNull.Value };
         }
 
         public override string MakeSqlParamName(string name)

@@ -82,7 +82,7 @@ namespace Libs
         /// Units follow the field comments: GB for disk space, milliseconds for cleanup and markup,
         /// seconds for alive time, days for lifetime.
         /// </summary>
-        public const int defMinimumDiskSpace = 5000;
+        public const int defMinimumDiskSpace = 5;
         public const int defCleanupTime = 100;
         public const int defMarkupTime = 100;
         public const int defAliveTime = 60;

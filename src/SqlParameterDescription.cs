@@ -20,11 +20,10 @@ namespace Libs
         {
             if (!string.IsNullOrWhiteSpace(wrapper))
             {
-                // Reads the parameter name after the first @ up to the first space or comma. The
-                // name is cut one character before that point.
+                // Reads the parameter name after the first @ up to the first space or comma.
                 string value = wrapper.Substring(wrapper.IndexOf('@') + 1);
-                int index = value.IndexOf(' ') == -1 ? value.IndexOf(',') == -1 ? value.Length : value.IndexOf(',') : value.IndexOf(' ');
-                value = value.Substring(0, index - 1);
+                int index = value.IndexOfAny(new char[] { ' ', ',' });
+                value = value.Substring(0, index == -1 ? value.Length : index);
 
                 if (value.ToUpper() != columnName.ToUpper())
                 {

@@ -81,6 +81,12 @@ namespace SqlServerStandIn
                         if (b == null) return null;
                         return type == 0xE7 || type == 0xEF ? Encoding.Unicode.GetString(b) : Encoding.GetEncoding(1252).GetString(b);
                     }
+                case 0x22:                                                     // IMAGE
+                    {
+                        Int();
+                        int n = Int();
+                        return n == -1 ? null : Bytes(n);
+                    }
                 default:
                     throw new SqlError(8016, "The parameter type 0x" + type.ToString("X2") + " is not supported here.");
             }

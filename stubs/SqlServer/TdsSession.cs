@@ -210,8 +210,12 @@ namespace SqlServerStandIn
                 while (!r.AtEnd && r.Peek() != 0xFF && r.Peek() != 0x80)
                 {
                     string name = r.Chars(r.Byte());
-                    r.Byte(); // status flags
+                    // A parameter marked "default value" (a .NET null) has no default in
+                    // sp_executesql, so it counts as not supplied.
+                    bool isDefault = (r.Byte() & 0x02) != 0;
                     parms.Add(new KeyValuePair<string, object>(name, r.TypedValue()));
+                    if (isDefault)
+                        throw new SqlError(8178, "The parameterized query expects the parameter '" + name + "', which was not supplied.");
                 }
             }
             catch (SqlError e)

@@ -52,7 +52,7 @@ namespace Libs.Tests
 
             Assert.False(db.Initialize("127.0.0.1," + SqlServerFixture.FreePort(), "x", "sa", "x"));
             Assert.False(db.IsInitialized());
-            Assert.StartsWith("Close() exception", db.GetLastError());
+            Assert.StartsWith("Open() exception", db.GetLastError());
         }
 
         [Fact]
@@ -132,7 +132,8 @@ namespace Libs.Tests
             Assert.Equal("TicketOrDocumentOperation", row["TypeName"]);
             Assert.Equal("@Foto", db.MakeImageParam("Foto", new Bitmap(2, 2)).ParameterName);
             Assert.True(((byte[])db.MakeImageParam("Foto", new Bitmap(2, 2)).Value).Length > 0);
-            Assert.Null(db.MakeImageParam("Foto", null).Value);
+            db.Execute("INSERT INTO Store (StoreName) VALUES ('Centro')");
+            Assert.Equal(1, db.Execute("UPDATE Store SET StoreName = 'Sem foto' WHERE @Foto IS NULL", new[] { db.MakeImageParam("Foto", null) }));
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Libs.Tests
             r.PaymentMethods.Add("CASH");
             r.ProductLst.Add(new ProductInfo(true, "Arroz"));
 
-            string sql = r.AddDetailRestrictionsToFilterSql("select 1 from Detail dt where 1=1 ", new Period());
+            string sql = r.AddDetailRestrictionsToFilterSql("select 1 from Detail dt where 1=1", new Period());
 
             Assert.Equal("select 1 from Detail dt where 1=1 and( (dt.DetailType = 9) or (( dt.Name LIKE '%CASH%') and (dt.DetailType = 25)) or ( dt.Name LIKE '%Arroz%') and (dt.DetailType = 19))", sql);
         }
@@ -29,7 +29,7 @@ namespace Libs.Tests
             items.ProductLst.Add(new ProductInfo(true, "x", "789"));
             items.ProductLst.Add(new ProductInfo(true, "O'Neil"));
 
-            Assert.Equal("and( (dt.DetailType = 9) or (dt.DetailType in (12, 13, 14)))", tickets.AddDetailRestrictionsToFilterSql("", null));
+            Assert.Equal(" and( (dt.DetailType = 9) or (dt.DetailType in (12, 13, 14)))", tickets.AddDetailRestrictionsToFilterSql("", null));
             Assert.Equal(" and ((dt.DetailType = 15 or dt.DetailType = 17 or dt.DetailType=18) or( dt.DetailType = 21) or( dt.DetailType = 23 or dt.DetailType = 24) and( dt.ProductId = '789' or dt.Name LIKE '%O''Neil%'))",
                 items.AddDetailRestrictionsToFilterSql("", null));
             Assert.Equal("", new BaseRestrictions().AddDetailRestrictionsToFilterSql("", null));
@@ -62,6 +62,7 @@ namespace Libs.Tests
 
             Assert.False(new BaseRestrictions().MatchSimpleFilterPayment("X", out sql, false));
             Assert.Equal("X", sql);
+            Assert.False(new BaseRestrictions { PaymentMethods = null }.MatchSimpleFilterPayment("X", out sql, false));
         }
 
         [Fact]

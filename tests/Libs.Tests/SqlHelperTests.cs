@@ -60,8 +60,9 @@ namespace Libs.Tests
             Assert.Equal(DBNull.Value, new DbData(null, DbType.Int32).param);
             Assert.Equal(DBNull.Value, new DbData("", DbType.String).param);
             Assert.Equal(" ", new DbData(" ", DbType.String).param);
-            Assert.Null(new DbData(marker, DbType.String, marker).param);
-            Assert.Equal(0, new DbData(0, DbType.Int32, 0).param);
+            Assert.Equal(DBNull.Value, new DbData(marker, DbType.String, marker).param);
+            Assert.Equal(DBNull.Value, new DbData(0, DbType.Int32, 0).param);
+            Assert.Equal(5, new DbData(5, DbType.Int32, 0).param);
         }
 
         [Fact]
