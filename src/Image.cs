@@ -653,7 +653,7 @@ namespace Libs
         }
 
         public bool WriteToPictureImageBox(
-            System.Drawing.Image pictureboxImg,
+            ref System.Drawing.Image pictureboxImg,
             bool flipY,
             int multiLine,
             int bitCount,
@@ -664,9 +664,9 @@ namespace Libs
                 return false;
             }
 
+            // The caller's reference holds no image while the bitmap is rewritten. If Export fails,
+            // it stays empty.
             Bitmap bitmap = (Bitmap)pictureboxImg;
-            // Assigning the parameter changes only the local copy, and the caller's reference is
-            // unchanged.
             pictureboxImg = null;
 
             ImageFormat fmt = this.format.Transform(multiLine, rotate);
@@ -687,8 +687,8 @@ namespace Libs
 
             fmt.bitCount = bitCount;
 
-            // A newly created bitmap is not visible to the caller. Output reaches the caller only
-            // when the passed bitmap already matches fmt.
+            // The passed bitmap is reused only when it matches fmt. Otherwise a new one is
+            // allocated and handed back through the reference.
             if (bitmap == null ||
                 !ImageFormat.ImportFromBitmap(bitmap).Compare(fmt))
             {

@@ -46,9 +46,9 @@ namespace Libs
             string[] strArrReturn = null;
 
             int nCount = -1;
-            // The same size is passed to the API as the buffer length, so the allocation and that
-            // argument must be changed together.
-            IntPtr buffer = Marshal.AllocCoTaskMem(32767);
+            // The API counts the buffer length in characters, so the allocation holds 32767 of
+            // them; the allocation and that argument must be changed together.
+            IntPtr buffer = Marshal.AllocCoTaskMem(32767 * Marshal.SystemDefaultCharSize);
 
             try
             {
@@ -220,7 +220,7 @@ namespace Libs
             string[] strArrReturn = null;
 
             int nCount = -1;
-            IntPtr buffer = Marshal.AllocCoTaskMem(32767);
+            IntPtr buffer = Marshal.AllocCoTaskMem(32767 * Marshal.SystemDefaultCharSize);
             try
             {
                 nCount = GetPrivateProfileSection(Section, buffer, 32767, this.Path);

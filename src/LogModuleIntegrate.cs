@@ -10,7 +10,7 @@ namespace Libs
     public class LogModuleIntegrate : IDisposable, ILogMethods
     {
         public const string LogModuleDllName = "LogModule.dll";
-        private int hModule = -1;
+        private long hModule = -1;
 
         private InternalInitializeLogDelegate InternalInitializeLog;
         private InternalLogMessageDelegate InternalLogMessage;
@@ -34,12 +34,16 @@ namespace Libs
             
             IntPtr proc = IntPtr.Zero;
 
-            // Each export must be present, or the constructor throws and no delegate is exposed.
+            // Each export must be present, or the constructor frees the library, throws and exposes
+            // no delegate.
             proc = NativeMethods.GetProcAddressCS(hModule, "InitializeLog");
             if (proc != IntPtr.Zero)
                 InternalInitializeLog = (InternalInitializeLogDelegate)Marshal.GetDelegateForFunctionPointer(proc, typeof(InternalInitializeLogDelegate));
             else
+            {
+                NativeMethods.FreeLibraryCS(hModule);
                 throw new Exception("Falha ao carregar delegates, função: InitializeLog");
+            }
 
 
             proc = IntPtr.Zero;
@@ -47,7 +51,10 @@ namespace Libs
             if (proc != IntPtr.Zero)
                 InternalLogMessage = (InternalLogMessageDelegate)Marshal.GetDelegateForFunctionPointer(proc, typeof(InternalLogMessageDelegate));
             else
+            {
+                NativeMethods.FreeLibraryCS(hModule);
                 throw new Exception("Falha ao carregar delegates, função: Log");
+            }
 
 
             proc = IntPtr.Zero;
@@ -55,7 +62,10 @@ namespace Libs
             if (proc != IntPtr.Zero)
                 InternalLogContext = (InternalLogContextDelegate)Marshal.GetDelegateForFunctionPointer(proc, typeof(InternalLogContextDelegate));
             else
+            {
+                NativeMethods.FreeLibraryCS(hModule);
                 throw new Exception("Falha ao carregar delegates, função: LogContext");
+            }
 
 
             // These public fields point at the wrappers. The explicit interface methods call

@@ -44,23 +44,22 @@ namespace Libs
         }
 
         /// <summary>
-        /// The handle is narrowed to int; ToInt32 throws OverflowException in a 64-bit process when
-        /// the handle does not fit.
+        /// The handle is widened to long, so it fits in a 64-bit process too.
         /// </summary>
-        public static int LoadLibraryCS(string fileName)
+        public static long LoadLibraryCS(string fileName)
         {
-            return LoadLibrary(fileName).ToInt32();
+            return LoadLibrary(fileName).ToInt64();
         }
 
         /// <summary>
-        /// Takes the int handle from LoadLibraryCS and widens it back to IntPtr.
+        /// Takes the long handle from LoadLibraryCS and turns it back into an IntPtr.
         /// </summary>
-        public static System.IntPtr GetProcAddressCS(int hModule, string lpProcName)
+        public static System.IntPtr GetProcAddressCS(long hModule, string lpProcName)
         {
             return GetProcAddress(new System.IntPtr(hModule), lpProcName);
         }
 
-        public static Boolean FreeLibraryCS(int hModule)
+        public static Boolean FreeLibraryCS(long hModule)
         {
             return FreeLibrary(new System.IntPtr(hModule));
         }

@@ -74,8 +74,7 @@ namespace Libs
         }
 
         /// <summary>
-        /// A null argument keeps the interface already in coreConfigs, but currentLog is always
-        /// overwritten, even with null.
+        /// A null argument keeps the interface already in coreConfigs and in currentLog.
         /// </summary>
         public void FillInterfaces(ILogMethods logMethods, IWarningManagement warningMethods)
         {
@@ -85,7 +84,7 @@ namespace Libs
             if (warningMethods != null)
                 coreConfigs.wMethods = warningMethods;
 
-            currentLog = logMethods;
+            currentLog = logMethods ?? currentLog;
         }
 
         /// <summary>
@@ -392,10 +391,11 @@ namespace Libs
         /// </summary>
         public void BindPersonWithDetail(Detail dt, PersonType type)
         {
-            // Only logs for other types and then still binds the supervisor.
+            // Other types are only logged, and the supervisor stays pending.
             if (type != PersonType.Supervisor)
             {
                 currentLog.LogContext("Can't vinculate this type of person to a Detail.", POS_IDENTIFIER, PLogFileLevel.PLogFileRelease);
+                return;
             }
 
             if (Supervisor.IsSet() && !Supervisor.IsTimeoutExpired(60))

@@ -7,7 +7,8 @@
  * and key names match case-blind, a missing key gives the default, lists come back NUL-separated
  * ending in a double NUL, a NULL key deletes a section and a NULL value deletes a key, and the
  * file is created on the first write. LoadLibrary, GetProcAddress and FreeLibrary hand on to
- * dlopen, dlsym and dlclose with small handles that fit in 32 bits.
+ * dlopen, dlsym and dlclose; the handle is dlopen's own, a full 64-bit address as a module's
+ * is on 64-bit Windows, and only handles still open are accepted.
  */
 #define _GNU_SOURCE
 #include <dlfcn.h>
@@ -332,13 +333,21 @@ void *LoadLibrary(const char *name)
     if (i < MAX_MODULES) modules[i] = h;
     pthread_mutex_unlock(&lock);
     if (i == MAX_MODULES) { dlclose(h); last_error = ERROR_MOD_NOT_FOUND; return NULL; }
-    return (void *)(i + 1);
+    return h;
+}
+
+/* The slot of an open handle, or -1. */
+static long slot(void *handle)
+{
+    long i;
+    for (i = 0; handle && i < MAX_MODULES; i++)
+        if (modules[i] == handle) return i;
+    return -1;
 }
 
 static void *module(void *handle)
 {
-    long i = (long)handle - 1;
-    return (i >= 0 && i < MAX_MODULES) ? modules[i] : NULL;
+    return slot(handle) >= 0 ? handle : NULL;
 }
 
 void *GetProcAddress(void *handle, const char *name)
@@ -352,10 +361,11 @@ void *GetProcAddress(void *handle, const char *name)
 
 int FreeLibrary(void *handle)
 {
-    void *h = module(handle);
-    if (!h) { last_error = ERROR_INVALID_HANDLE; return 0; }
+    long i;
     pthread_mutex_lock(&lock);
-    modules[(long)handle - 1] = NULL;
+    i = slot(handle);
+    if (i >= 0) modules[i] = NULL;
     pthread_mutex_unlock(&lock);
-    return dlclose(h) == 0;
+    if (i < 0) { last_error = ERROR_INVALID_HANDLE; return 0; }
+    return dlclose(handle) == 0;
 }

@@ -116,7 +116,7 @@ namespace Libs.Tests
             Assert.Same(log, pos.currentLog);
             pos.FillInterfaces(null, null);
             Assert.Same(log, pos.coreConfigs.logMethods);
-            Assert.Null(pos.currentLog);
+            Assert.Same(log, pos.currentLog);
             ProcCoreConfigs none = new ProcCoreConfigs();
             Assert.Throws<Exception>(() => db.GetProcConfigs(99, ref none));
         }

@@ -52,13 +52,18 @@ namespace Libs.Tests
         }
 
         [Fact]
-        public void WriteToPictureImageBoxFillsAMatchingBitmap()
+        public void WriteToPictureImageBoxFillsOrReplacesTheBitmap()
         {
-            Bitmap target = new Bitmap(4, 3, PixelFormat.Format24bppRgb);
+            System.Drawing.Image target = new Bitmap(4, 3, PixelFormat.Format24bppRgb);
+            System.Drawing.Image same = target, small = new Bitmap(2, 2, PixelFormat.Format24bppRgb), none = null;
 
-            Assert.True(Gray(4, 3).WriteToPictureImageBox(target, false, 1, -1));
-            Assert.Equal(Color.FromArgb(5, 5, 5), target.GetPixel(1, 1));
-            Assert.False(Gray(4, 3).WriteToPictureImageBox(null, false, 1, -1));
+            Assert.True(Gray(4, 3).WriteToPictureImageBox(ref target, false, 1, -1));
+            Assert.Same(same, target);
+            Assert.Equal(Color.FromArgb(5, 5, 5), ((Bitmap)target).GetPixel(1, 1));
+            Assert.True(Gray(4, 3).WriteToPictureImageBox(ref small, false, 1, -1));
+            Assert.Equal(new Size(4, 3), small.Size);
+            Assert.Equal(Color.FromArgb(5, 5, 5), ((Bitmap)small).GetPixel(1, 1));
+            Assert.False(Gray(4, 3).WriteToPictureImageBox(ref none, false, 1, -1));
         }
 
         [Fact]

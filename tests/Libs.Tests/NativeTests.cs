@@ -120,7 +120,7 @@ namespace Libs.Tests
         [Fact]
         public void NativeMethodsLoadAndFreeTheLogModule()
         {
-            int module = NativeMethods.LoadLibraryCS(LogModuleIntegrate.LogModuleDllName);
+            long module = NativeMethods.LoadLibraryCS(LogModuleIntegrate.LogModuleDllName);
 
             Assert.True(module > 0);
             Assert.NotEqual(IntPtr.Zero, NativeMethods.GetProcAddressCS(module, "LogContext"));
