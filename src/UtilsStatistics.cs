@@ -12,24 +12,24 @@ namespace Libs
 		/// </summary>
 		public static double ListStdev<TSource>(IEnumerable<TSource> data) where TSource : struct
 		{
-			double num = 0.0;
-			double num2 = 0.0;
-			foreach (TSource tsource in data)
+			double sum = 0.0;
+			double sumOfSquares = 0.0;
+			foreach (TSource item in data)
 			{
-				double num3;
+				double value;
 				try
 				{
-					num3 = Convert.ToDouble(tsource);
+					value = Convert.ToDouble(item);
 				}
 				catch (Exception innerException)
 				{
 					throw new Exception("TSource data type isn't supported, cannot convert to Double", innerException);
 				}
-				num += num3;
-				num2 += num3 * num3;
+				sum += value;
+				sumOfSquares += value * value;
 			}
-			double x = (num2 - num * num / (double)data.Count<TSource>()) * (1.0 / (double)(data.Count<TSource>() - 1));
-			return Math.Sqrt(x);
+			double variance = (sumOfSquares - sum * sum / data.Count()) * (1.0 / (data.Count() - 1));
+			return Math.Sqrt(variance);
 		}
 
 		/// <summary>
@@ -37,22 +37,22 @@ namespace Libs
 		/// </summary>
 		public static double GetHarmonicAvg<TSource>(IEnumerable<TSource> diffList) where TSource : struct
 		{
-			int num = diffList.Count<TSource>();
-			double num2 = 0.0;
-			foreach (TSource tsource in diffList)
+			int count = diffList.Count();
+			double sum = 0.0;
+			foreach (TSource item in diffList)
 			{
-				double num3;
+				double value;
 				try
 				{
-					num3 = Convert.ToDouble(tsource);
+					value = Convert.ToDouble(item);
 				}
 				catch (Exception innerException)
 				{
 					throw new Exception("TSource data type isn't supported, cannot convert to Double", innerException);
 				}
-				num2 += 1.0 / num3;
+				sum += 1.0 / value;
 			}
-			return (double)num / num2;
+			return count / sum;
 		}
 
 		/// <summary>
@@ -60,22 +60,22 @@ namespace Libs
 		/// </summary>
 		public static double GetArithmeticAvg<TSource>(IEnumerable<TSource> diffList) where TSource : struct
 		{
-			int num = diffList.Count<TSource>();
-			double num2 = 0.0;
-			foreach (TSource tsource in diffList)
+			int count = diffList.Count();
+			double sum = 0.0;
+			foreach (TSource item in diffList)
 			{
-				double num3;
+				double value;
 				try
 				{
-					num3 = Convert.ToDouble(tsource);
+					value = Convert.ToDouble(item);
 				}
 				catch (Exception innerException)
 				{
 					throw new Exception("TSource data type isn't supported, cannot convert to Double", innerException);
 				}
-				num2 += num3;
+				sum += value;
 			}
-			return num2 / (double)num;
+			return sum / count;
 		}
 
 		/// <summary>
@@ -86,14 +86,14 @@ namespace Libs
 		public static List<Tuple<int, int>> MaxAssignment(int[,] assignmentMat, int order)
 		{
 			Munkres munkres = new Munkres();
-			int num = 0;
+			int max = 0;
 			for (int i = 0; i < order; i++)
 			{
 				for (int j = 0; j < order; j++)
 				{
-					if (num < assignmentMat[i, j])
+					if (max < assignmentMat[i, j])
 					{
-						num = assignmentMat[i, j];
+						max = assignmentMat[i, j];
 					}
 				}
 			}
@@ -101,7 +101,7 @@ namespace Libs
 			{
 				for (int l = 0; l < order; l++)
 				{
-					assignmentMat[k, l] = num - assignmentMat[k, l];
+					assignmentMat[k, l] = max - assignmentMat[k, l];
 				}
 			}
 			munkres.loadMatrix(assignmentMat, order);
@@ -122,26 +122,26 @@ namespace Libs
 		/// </summary>
 		private static void EvalMatrixLines(int[][] mat, int order, List<int> rowsToAnalize, ref List<Tuple<int, int>> square, ref List<Tuple<int, int>> cross)
 		{
-			foreach (int num in rowsToAnalize)
+			foreach (int row in rowsToAnalize)
 			{
-				List<int> list = new List<int>();
+				List<int> freeZeros = new List<int>();
 				for (int i = 0; i < order; i++)
 				{
-					if (mat[num][i] == 0 && !square.Contains(new Tuple<int, int>(num, i)) && !cross.Contains(new Tuple<int, int>(num, i)))
+					if (mat[row][i] == 0 && !square.Contains(new Tuple<int, int>(row, i)) && !cross.Contains(new Tuple<int, int>(row, i)))
 					{
-						list.Add(i);
+						freeZeros.Add(i);
 					}
 				}
-				if (list.Count == 1)
+				if (freeZeros.Count == 1)
 				{
-					square.Add(new Tuple<int, int>(num, list[0]));
+					square.Add(new Tuple<int, int>(row, freeZeros[0]));
 					for (int j = 0; j < order; j++)
 					{
-						if (j != num)
+						if (j != row)
 						{
-							if (mat[j][list[0]] == 0)
+							if (mat[j][freeZeros[0]] == 0)
 							{
-								cross.Add(new Tuple<int, int>(j, list[0]));
+								cross.Add(new Tuple<int, int>(j, freeZeros[0]));
 							}
 						}
 					}
@@ -167,23 +167,23 @@ namespace Libs
 		/// </summary>
 		private static List<int> GetReEvalLines(List<Tuple<int, int>> square, List<Tuple<int, int>> cross)
 		{
-			List<int> list = new List<int>();
-			foreach (Tuple<int, int> tuple in cross)
+			List<int> rows = new List<int>();
+			foreach (Tuple<int, int> crossed in cross)
 			{
-				bool flag = true;
-				foreach (Tuple<int, int> tuple2 in square)
+				bool hasNoSquare = true;
+				foreach (Tuple<int, int> squared in square)
 				{
-					if (tuple.Item1 == tuple2.Item1)
+					if (crossed.Item1 == squared.Item1)
 					{
-						flag = false;
+						hasNoSquare = false;
 					}
 				}
-				if (flag)
+				if (hasNoSquare)
 				{
-					list.Add(tuple.Item1);
+					rows.Add(crossed.Item1);
 				}
 			}
-			return list;
+			return rows;
 		}
 
 		private static List<int> FormulateListFromOrder(int order)
