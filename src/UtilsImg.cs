@@ -32,36 +32,36 @@ namespace Libs
                   // Displayed image width, the left bar and the right bar; the right bar takes any
                   // odd pixel. Box 400x200 with image 100x100 gives width 200 and bars 100/100, so
                   // X 100..300 maps to pixels 0..100.
-                  int num = picBox.Height * bitmap.Width / bitmap.Height;
-                  int num2 = (picBox.Width - num) / 2;
-                  int num3 = picBox.Width - num - num2;
+                  int shownWidth = picBox.Height * bitmap.Width / bitmap.Height;
+                  int leftBar = (picBox.Width - shownWidth) / 2;
+                  int rightBar = picBox.Width - shownWidth - leftBar;
                   // The right edge is inclusive, so X can map to bitmap.Width; the bounds check
                   // below rejects it, or the clamp pulls it back.
-                  if (invalidate && (inPoint.X < num2 || inPoint.X > picBox.Width - num3))
+                  if (invalidate && (inPoint.X < leftBar || inPoint.X > picBox.Width - rightBar))
                   {
                      return result;
                   }
-                  double num4 = (double)((inPoint.X - num2) * bitmap.Width / num);
-                  outPoint.x = (int)(num4 + 0.5);
-                  double num5 = (double)(inPoint.Y * bitmap.Height / picBox.Height);
-                  outPoint.y = (int)(num5 + 0.5);
+                  double xScaled = (inPoint.X - leftBar) * bitmap.Width / shownWidth;
+                  outPoint.x = (int)(xScaled + 0.5);
+                  double yScaled = inPoint.Y * bitmap.Height / picBox.Height;
+                  outPoint.y = (int)(yScaled + 0.5);
                }
                else
                {
                   // Box proportionally taller: the image fills the width and the bars sit above
                   // and below, mirroring the branch above.
-                  int num6 = picBox.Width * bitmap.Height / bitmap.Width;
-                  int num7 = (picBox.Height - num6) / 2;
-                  int num8 = picBox.Height - num6 - num7;
-                  if (invalidate && (inPoint.Y < num7 || inPoint.Y > picBox.Height - num8))
+                  int shownHeight = picBox.Width * bitmap.Height / bitmap.Width;
+                  int topBar = (picBox.Height - shownHeight) / 2;
+                  int bottomBar = picBox.Height - shownHeight - topBar;
+                  if (invalidate && (inPoint.Y < topBar || inPoint.Y > picBox.Height - bottomBar))
                   {
                      return result;
                   }
-                  int num9 = inPoint.Y - num7;
-                  double num10 = (double)(inPoint.X * bitmap.Width / picBox.Width);
-                  outPoint.x = (int)(num10 + 0.5);
-                  double num11 = (double)(num9 * bitmap.Height / num6);
-                  outPoint.y = (int)(num11 + 0.5);
+                  int yInImage = inPoint.Y - topBar;
+                  double xScaled = inPoint.X * bitmap.Width / picBox.Width;
+                  outPoint.x = (int)(xScaled + 0.5);
+                  double yScaled = yInImage * bitmap.Height / shownHeight;
+                  outPoint.y = (int)(yScaled + 0.5);
                }
             }
             else
