@@ -102,9 +102,7 @@ namespace Libs
             this.aliveTime = defAliveTime;
 
             this.OsdX = defOsdX;
-            // Assigned directly as 0 instead of through defOsdY, so changing defOsdY does not
-            // affect the default.
-            this.OsdY = 0;
+            this.OsdY = defOsdY;
             this.OsdGap = defOsdGap;
 
             this.minimumDiskSpace = defMinimumDiskSpace;

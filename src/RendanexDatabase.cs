@@ -272,11 +272,11 @@ namespace Libs
             devParms["@devSerial"] = new DbData(serialNo, DbType.AnsiString);
             devParms["@devName"] = new DbData(deviceLabel ?? string.Empty, DbType.AnsiString);
       
-            if ((byte)devType == 0)
+            if (devType == DeviceTypes.Board)
             {
-                // A camera-type device (type 0) is stored with only serial, type, name and active
-                // flag. The existence check keys on type plus serial, so the same serial may exist
-                // once per device type.
+                // A board is stored with only serial, type, name and active flag. The existence
+                // check keys on type plus serial, so the same serial may exist once per device
+                // type.
                 sqlInsert = String.Format("If not exists (select deviceId from [Device] where DeviceType={0} and SerialNumber=@devSerial) insert into [Device] (SerialNumber, DeviceType, DeviceName,Active) Values(@devSerial,{0},@devName,{1})", ((int)devType).ToString(), Convert.ToInt32(active));
             }
             else
@@ -300,9 +300,8 @@ namespace Libs
                 throw new Exception("Error inserting Device");
             }
 
-            // Only a camera-type device with a known station serial triggers the station merge
-            // below.
-            if ((byte)devType == 0 && !string.IsNullOrWhiteSpace(stationSer)) {
+            // Only a board with a known station serial triggers the station merge below.
+            if (devType == DeviceTypes.Board && !string.IsNullOrWhiteSpace(stationSer)) {
                 //inserido o device da estação (cam), se esta estação tem algum pos dummy, adicione na station e faça update no device id do pos.
                 UInt32 code;
                 // The install code is derived from the device serial and formatted as lowercase
