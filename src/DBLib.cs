@@ -400,7 +400,7 @@ namespace Libs
             if (checkRes && res != 1)
             {
                 string SQL = string.Format("SQL = [{0}]", cmd.CommandText);
-                string PRMs = string.Format("Parameters = ");
+                string PRMs = "Parameters = ";
                 foreach (DbParameter cmdpar in cmd.Parameters)
                 {
                     PRMs += string.Format(" [{0}] ", cmdpar.Value);
@@ -577,7 +577,7 @@ namespace Libs
                 if (res != 1)
                 {
                     string SQL = string.Format("SQL = [{0}]", cmd.CommandText);
-                    string PRMs = string.Format("Parameters = ");
+                    string PRMs = "Parameters = ";
                     foreach (DbParameter cmdpar in cmd.Parameters)
                     {
                         PRMs += string.Format(" [{0}] ", cmdpar.Value);

@@ -316,13 +316,13 @@ namespace Libs
                 // code is stamped on the real station. Then the placeholder is deleted. The last
                 // update can only find the station by code plus install code after that install
                 // code has been stamped.
-                sqlInsert = string.Format(@"IF EXISTS (Select * from Station where StationCode IS NULL and InstallCode = @iCode)
+                sqlInsert = @"IF EXISTS (Select * from Station where StationCode IS NULL and InstallCode = @iCode)
                             BEGIN
                                Update POS Set StationId = (Select StationId from Station where StationCode = @stCode and InstallCode = '') where StationId = (Select StationId from Station where InstallCode = @iCode and StationCode is null);
                                Update Station Set InstallCode = @iCode where StationCode = @stCode and InstallCode = '';
                                Delete Station Where InstallCode = @iCode and StationCode is null;
                                UPDATE POS Set DeviceId = @devId where StationId = (Select StationId from Station where StationCode = @stCode and InstallCode = @iCode);
-                            END");
+                            END";
                 Dictionary<String,DbData> parms = new Dictionary<string,DbData>();
                 DbData iCode = new DbData(install, DbType.AnsiString);
                 DbData stCode = new DbData(stationSer, DbType.AnsiString);
@@ -1143,7 +1143,7 @@ namespace Libs
             if (id != null)
                 sql = String.Format("Select PosNo from POS where StationId = {0}", id.Value);
             else
-                sql = String.Format("Select PosNo from POS");
+                sql = "Select PosNo from POS";
 
             DataSet ds = globalDbConn.Query(sql);
 
@@ -1380,12 +1380,12 @@ namespace Libs
             string sql = "";
             // Inserts the position only if the name is new, then always selects its id. Repeated
             // calls with one name return the same id.
-            sql = string.Format(@"
+            sql = @"
                 IF NOT EXISTS (SELECT POSITIONID FROM JOBPOSITION WHERE NAME = @V1)
                 BEGIN
                 INSERT INTO JOBPOSITION (NAME) VALUES (@V1)
                 END
-                SELECT POSITIONID FROM JOBPOSITION WHERE NAME = @V1");
+                SELECT POSITIONID FROM JOBPOSITION WHERE NAME = @V1";
 
             Dictionary<string, DbData> ps = new Dictionary<string, DbData>();
             ps["@V1"] = dtName;
@@ -1405,12 +1405,12 @@ namespace Libs
         public int InsertOrUpdateOperator(Operator op, int storeId = -1)
         {
             if(string.IsNullOrWhiteSpace(op.name))
-                throw new ArgumentNullException(scrText, string.Format("The name of the operator is null, empty or white space."));
+                throw new ArgumentNullException(scrText, "The name of the operator is null, empty or white space.");
 
             // A blank code must be matched with "IS NULL", because "= NULL" never matches in SQL.
             // The code is also stored as NULL in that case, so rows inserted here can be found
             // again.
-            string where = string.IsNullOrWhiteSpace(op.code) ? " IS NULL" : string.Format(" = @V2");
+            string where = string.IsNullOrWhiteSpace(op.code) ? " IS NULL" : " = @V2";
             // The same holds for a negative storeId, stored as NULL below.
             string storeWhere = storeId < 0 ? " IS NULL" : " = @V3";
 
@@ -1518,11 +1518,11 @@ namespace Libs
         public int InsertPersonAndGetId(string name, string code, DetailTypes dtType, int storeid = -1)
         {
             if (string.IsNullOrWhiteSpace(name))
-                throw new ArgumentNullException(scrText, String.Format("The name of the person is null, empty or white space."));
+                throw new ArgumentNullException(scrText, "The name of the person is null, empty or white space.");
 
             // This matches InsertOrUpdateOperator's rule: a blank code is matched as IS NULL and
             // stored as NULL.
-            string where = string.IsNullOrWhiteSpace(code) ? " IS NULL" : string.Format(" = @V2", code);
+            string where = string.IsNullOrWhiteSpace(code) ? " IS NULL" : " = @V2";
             string storeWhere = storeid < 0 ? " IS NULL" : " = @V3";
 
             // Any detail type other than Customer or Operator is written to the Supervisor table.
@@ -1621,10 +1621,10 @@ namespace Libs
             try
             {
                 // Links an event to the filter that raised it at most once.
-                sqlInsert = String.Format(@"IF NOT EXISTS (Select * from [FilterEvent] Where FilterId = @V1 and EventId = @V2)
+                sqlInsert = @"IF NOT EXISTS (Select * from [FilterEvent] Where FilterId = @V1 and EventId = @V2)
                                         BEGIN
                                             Insert into [FilterEvent] (FilterId, EventId) values (@V1, @V2)
-                                        END");
+                                        END";
                 Dictionary<string, DbData> ps = new Dictionary<string, DbData>();
                 DbData v1 = new DbData(wData.flt.filterId, DbType.Int32);
                 DbData v2 = new DbData(wData.evtId, DbType.Int32);
@@ -1635,14 +1635,14 @@ namespace Libs
                 // A non-1 result is reported as the link already existing, which the IF NOT EXISTS
                 // guard causes.
                 if( globalDbConn.SafeExecute(sqlInsert, ps) != 1)
-                    throw new Exception(String.Format("Already has a filter with this classification registered", sqlInsert));
+                    throw new Exception("Already has a filter with this classification registered");
 
                 // An EvaluationId of -1 marks an event as raised by a real-time filter.
                 sqlInsert = string.Format("Update [Event] set EvaluationId = {0} where [EventId] = {1}", -1, wData.evtId);
   
                 // The update must touch exactly one event. Otherwise the event id does not exist.
                 if (globalDbConn.Execute(sqlInsert)!= 1)
-                    throw new Exception(String.Format("Error updating Event.", sqlInsert));
+                    throw new Exception("Error updating Event.");
 
 
             }
@@ -1767,7 +1767,7 @@ namespace Libs
             string sqlQuery;
 
             if (String.IsNullOrWhiteSpace(stationCode))
-                throw new ArgumentNullException("StationCode", String.Format("StationCode parameter is null, empty or white space."));
+                throw new ArgumentNullException("StationCode", "StationCode parameter is null, empty or white space.");
 
             sqlQuery = String.Format(@"Select [PosId] from [POS] where [ExternalPosId] = {0} and [IsActive] = 1 and 
                                             [StationId] = (Select [StationId] From [Station] where [StationCode] = @stCode)", externalPosId);
@@ -1952,12 +1952,12 @@ namespace Libs
             // Centralised POS rows reference DeviceId -1, so this placeholder device must exist
             // first. IDENTITY_INSERT is needed to write an explicit value into the identity
             // column. It is switched off again so later inserts get generated ids.
-            string sql = string.Format(@"IF NOT EXISTS(SELECT DeviceId from Device where DeviceId = -1)
+            string sql = @"IF NOT EXISTS(SELECT DeviceId from Device where DeviceId = -1)
                                          BEGIN
                                             SET IDENTITY_INSERT Device ON
                                             insert into device(deviceId, SerialNumber,DeviceType, DeviceName, Active) values (-1, '', -1, 'Dummy', 0)
                                             SET IDENTITY_INSERT Device OFF
-                                         END");
+                                         END";
 
             globalDbConn.Execute(sql);
             //Se a estação já foi criada no banco de dados, insira o POS associado ao station id.
@@ -2069,7 +2069,7 @@ namespace Libs
         /// </summary>
         public DateTime GetSystemVersion()
         {
-            string sqlLoad = String.Format("Select DatabaseVersion from Configuration");
+            string sqlLoad = "Select DatabaseVersion from Configuration";
             DataSet ds = globalDbConn.Query(sqlLoad);
             if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
                 return Convert.ToDateTime(ds.Tables[0].Rows[0][0]);
