@@ -54,7 +54,7 @@ namespace Libs
             }
             
             // The values are boxed so that a description no member has gives null.
-            object obj = Enum.GetValues(tp).OfType<T>().ToList().Where(x => (GetEnumDescription<T>(x) as string) == s).Cast<object>().FirstOrDefault();
+            object obj = Enum.GetValues(tp).OfType<T>().Where(x => GetEnumDescription<T>(x) == s).Cast<object>().FirstOrDefault();
             if (obj == null)
             {
                 throw new ArgumentException(string.Format("Can't parse the value of {0}", s));

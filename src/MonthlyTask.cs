@@ -23,10 +23,8 @@ namespace Libs
         public override Trigger GetTaskTrigger(out string authorInfo)
         {
             authorInfo = "Mensalmente";
-            MonthlyTrigger dt = new MonthlyTrigger((short)1, MonthsOfTheYear.AllMonths);
-            int[] days = new int[1];
-            days[0] = dayOfMonth;
-            dt.DaysOfMonth = days;
+            MonthlyTrigger dt = new MonthlyTrigger(1, MonthsOfTheYear.AllMonths);
+            dt.DaysOfMonth = new int[] { dayOfMonth };
             dt.StartBoundary = execTime;
             return dt;
         }

@@ -222,11 +222,11 @@ namespace Libs
 
             if (seq != null)
             {
-                detail = CurrentEvent.detailLst.Cast<Detail>().Where(x => x.seq == seq && x.detailType.IsOneOf(DetailTypes.SellItem, DetailTypes.SellItemEx)).FirstOrDefault();
+                detail = CurrentEvent.detailLst.Where(x => x.seq == seq && x.detailType.IsOneOf(DetailTypes.SellItem, DetailTypes.SellItemEx)).FirstOrDefault();
             }
             else if (!String.IsNullOrWhiteSpace(description))
             {
-                detail = CurrentEvent.detailLst.Cast<Detail>().Where(x => x.description == description && x.detailType.IsOneOf(DetailTypes.SellItem, DetailTypes.SellItemEx)).FirstOrDefault();
+                detail = CurrentEvent.detailLst.Where(x => x.description == description && x.detailType.IsOneOf(DetailTypes.SellItem, DetailTypes.SellItemEx)).FirstOrDefault();
             }
             else
             {

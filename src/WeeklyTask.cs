@@ -21,7 +21,7 @@ namespace Libs
             authorInfo = "Semanalmente";
             // Create a new weekly trigger
 
-            WeeklyTrigger dt = new WeeklyTrigger(DaysOfTheWeek.Sunday, (Int16)1);
+            WeeklyTrigger dt = new WeeklyTrigger(DaysOfTheWeek.Sunday, 1);
             // Expects the Portuguese day names, with accents, exactly as written here; anything
             // else throws.
             switch (dayOfWeek)
