@@ -114,13 +114,11 @@ namespace Libs
 
             // Value limits start at 0 rather than null, which lets the payment builder's early
             // exit apply to a new instance.
-            decimal d = default(decimal);
-            this.MaximumValue = d;
+            this.MaximumValue = 0;
 
             this.MaximumTime = 0;
             MinimumItemRepetition = 0;
-            d = default(decimal);
-            this.MinimumValue = d;
+            this.MinimumValue = 0;
             this.MinimumTime = 0;
             this.ItemTime = 0;
             this.OnlyCanceledItems = false;
@@ -681,7 +679,6 @@ namespace Libs
         {
             bool notFirst = false;
             resSql = baseSql;
-            int count = 0;
 
             if (this.OnlyCanceledTickets || this.OnlyDiffTickets)
             {
@@ -690,7 +687,6 @@ namespace Libs
                 {
                     resSql += string.Format(" and( (dt.DetailType = {0})", (int)GenericOperationDetailType.TICKETCANCELLATION);
                     notFirst = true;
-                    count++;
                 }
 
                 if (this.OnlyDiffTickets)
@@ -710,7 +706,6 @@ namespace Libs
                         (int)GenericOperationDetailType.TICKETDISCOUNT);
 
                     notFirst = true;
-                    count++;
                 }
             }
 
@@ -767,7 +762,7 @@ namespace Libs
 
                 // Zero or negative repetition counts write nothing. An int needs no separator
                 // handling.
-                resSql += string.Format("dt.quant >= {0})", this.MinimumItemRepetition.ToString());
+                resSql += string.Format("dt.quant >= {0})", this.MinimumItemRepetition);
 
                 isNotFirst = true;
                 isProduct = true;

@@ -671,9 +671,7 @@ namespace Libs
         /// </summary>
         public static string MakeSqlEnumCase(System.Type t, string column, string alias)
         {
-            // The ?? has no effect: the concatenation is never null, and a null column just adds
-            // nothing.
-            string select = "(CASE " + column + "" ?? "";
+            string select = "(CASE " + column;
             var enumNames = System.Enum.GetNames(t);
             foreach (string s in enumNames)
             {
@@ -743,8 +741,7 @@ namespace Libs
             byte[] data = null;
             if (bitmap != null)
             {
-                System.IO.MemoryStream stream = null;
-                stream = new System.IO.MemoryStream();
+                System.IO.MemoryStream stream = new System.IO.MemoryStream();
                 bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Jpeg);
                 data = stream.ToArray();
             }

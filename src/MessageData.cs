@@ -524,8 +524,6 @@ namespace Libs
         /// </summary>
         private void ParseExtraId()
         {
-            int messageSize = messageBytes.Length;
-
             try
             {
                 Int32 codigo = BitConverter.ToInt32(messageBytes, 0);
@@ -570,7 +568,7 @@ namespace Libs
         private void ParseIndex()
         {
             // Consumes a 4-byte index whose value is discarded.
-            int index = BitConverter.ToInt32(messageBytes, 0);
+            BitConverter.ToInt32(messageBytes, 0);
             messageBytes = messageBytes.Skip(4).ToArray();
         }
 

@@ -20,10 +20,8 @@ namespace Libs
           }
           set
           {
-              // Conversion of a value that is already a DateTime; start is not checked against
-              // end.
-              DateTime tmp = Convert.ToDateTime(value);
-              this.start = tmp;
+              // start is not checked against end.
+              this.start = value;
           }
       }
       public DateTime End
@@ -34,14 +32,13 @@ namespace Libs
           }
           set
           {
-              DateTime tmp = Convert.ToDateTime(value);
               // End may equal start but not come before it; the exception type is
               // ArgumentNullException, so catch it by that type.
-              if (tmp < this.start)
+              if (value < this.start)
               {
                   throw new ArgumentNullException("Cannot set End to a Datetime before start.");
               }
-              this.end = tmp;
+              this.end = value;
           }
       }
 

@@ -797,7 +797,7 @@ namespace Libs
             p.PosNo = Convert.ToInt32(dr[posNo]);
             p.IsActive = Convert.ToBoolean(dr[isActive]);
             p.IsLicensed = false;
-            p.IsProcessing = (Convert.ToInt32(dr[isProc]) == 1 ? true : false);
+            p.IsProcessing = Convert.ToInt32(dr[isProc]) == 1;
             p.Device = GetDeviceById(Convert.ToInt32(dr[deviceId]));
 
             if (dr[posTypeId] is DBNull)
@@ -831,7 +831,7 @@ namespace Libs
             p.PosNo = Convert.ToInt32(dr[posNo]);
             p.IsActive = Convert.ToBoolean(dr[isActive]);
             p.IsLicensed = false;
-            p.IsProcessing = (Convert.ToInt32(dr[isProc]) == 1 ? true : false);
+            p.IsProcessing = Convert.ToInt32(dr[isProc]) == 1;
             p.Device = GetDeviceById(Convert.ToInt32(dr[deviceId]));
 
             return p;
@@ -864,8 +864,6 @@ namespace Libs
         {
             string sql = "Select * from Station";
             DataSet ds = globalDbConn.Query(sql);
-
-            List<Station> stations = new List<Station>();
 
             int counter = 0;
 
@@ -2011,7 +2009,7 @@ namespace Libs
         {
             // Names are compared case-insensitively and with surrounding whitespace trimmed, so "
             // Fuel " matches an existing "fuel".
-            var existingType = (from x in GetPosTypeDictFromDb() where x.Value.ToLower().Trim() == pType.name.ToLower().Trim() select x).Select(x => x).FirstOrDefault();
+            var existingType = (from x in GetPosTypeDictFromDb() where x.Value.ToLower().Trim() == pType.name.ToLower().Trim() select x).FirstOrDefault();
             // FirstOrDefault on KeyValuePair returns the default pair (0, null) when nothing
             // matches. That default is the "not found" signal here.
             if (!existingType.Equals(default(KeyValuePair<int, string>)))
@@ -2083,8 +2081,7 @@ namespace Libs
         public List<Evaluation> GetEvaluationList()
         {
             string sql = "Select EvaluationId, Name, LifeTime, IsActive from Evaluation";
-            DataSet ds = new DataSet();
-            ds = globalDbConn.Query(sql);
+            DataSet ds = globalDbConn.Query(sql);
 
             if (ds == null || ds.Tables == null || ds.Tables.Count <= 0)
                 return null;

@@ -30,9 +30,6 @@ namespace Libs{
             StringBuilder valueBuilder = new StringBuilder(5000);
             generatedParameterList = new Dictionary<string, DbData>();
 
-            queryBuilder.Clear();
-            valueBuilder.Clear();
-
             switch (type){
                 case SqlHelperBuilderType.Insert:
                     queryBuilder.Append(string.Format("Insert into {0} (", tableName));
@@ -116,8 +113,8 @@ namespace Libs{
                     generatedParameterList[param.DictKeyName] = param.DatabaseData;
                 }
                 if (parameters.Last() == param){
-                    queryBuilder.Append(string.Format("{0}", param.ColumnName));
-                    valueBuilder.Append(string.Format("{0}", param.WrappedElement));
+                    queryBuilder.Append(param.ColumnName);
+                    valueBuilder.Append(param.WrappedElement);
                 }
                 else{
                     queryBuilder.Append(string.Format("{0}, ", param.ColumnName));

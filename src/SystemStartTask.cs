@@ -8,7 +8,6 @@ namespace Libs
         public SystemStartTask(string tp, string name, string desc) :
             base(tp,name,desc)
         {
-            ;
         }
         #region implemented abstract members of PrivateTask
 

@@ -16,9 +16,9 @@ namespace Libs
         {
             typeId = _typeId;
             userTypeName = _userTypeName;
-            editConfigs = _editConfigs == 1 ? true : false;
-            assignEvaluations = _assignEvaluations == 1 ? true : false;
-            editUsers = _editUsers == 1 ? true : false;
+            editConfigs = _editConfigs == 1;
+            assignEvaluations = _assignEvaluations == 1;
+            editUsers = _editUsers == 1;
             exportVideos = _exportVideos;
         }
     }

@@ -34,12 +34,10 @@ namespace Libs
 			{
 				throw new HashCheckException("FilePath is invalid. You must load the file First.");
 			}
-			string result;
-			using (SHA1CryptoServiceProvider sha1CryptoServiceProvider = new SHA1CryptoServiceProvider())
+			using (SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider())
 			{
-				result = Convert.ToBase64String(sha1CryptoServiceProvider.ComputeHash(this.FileData));
+				return Convert.ToBase64String(sha1.ComputeHash(this.FileData));
 			}
-			return result;
 		}
 
 		public void GenerateFileHash()
