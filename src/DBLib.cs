@@ -65,8 +65,8 @@ namespace Libs
         protected abstract DbConnection MakeConnection(string connStr);
         protected abstract DbDataAdapter MakeAdapter(string sql, DbConnection conn);
         protected abstract void MakeConnectionString();
-        protected abstract int GetLastId(object tmp);
-        public abstract string MakeSqlDateTime(System.DateTime datatime);
+        protected abstract int GetLastId(object cmd);
+        public abstract string MakeSqlDateTime(System.DateTime dateTime);
         public abstract DbParameter MakeImageParam(string paramName, System.Drawing.Image img);
         public abstract string MakeSqlParamName(string name);
         protected object lockObj;
@@ -372,10 +372,10 @@ namespace Libs
             }
 
             int res = 0;
-            Stopwatch a = new Stopwatch();
+            Stopwatch stopwatch = new Stopwatch();
             try
             {
-                a.Start();
+                stopwatch.Start();
                 // The stopwatch measures waiting for the lock as well as the query, so slow logs
                 // can reflect contention.
                 lock (lockObj)
@@ -390,11 +390,11 @@ namespace Libs
             }
             finally
             {
-                a.Stop();
+                stopwatch.Stop();
                 // Only logs; it does not cancel. The 30 s threshold matches CommandTimeout.
-                if (delLog != null && a.ElapsedMilliseconds > 30000)
+                if (delLog != null && stopwatch.ElapsedMilliseconds > 30000)
                 {
-                    delLog(string.Format("Timeout executing safeExec. Time [{0}] SQL [{1}]", a.ElapsedMilliseconds, sql));
+                    delLog(string.Format("Timeout executing safeExec. Time [{0}] SQL [{1}]", stopwatch.ElapsedMilliseconds, sql));
                 }
             }
             if (checkRes && res != 1)
@@ -437,10 +437,10 @@ namespace Libs
             }
             
             DbDataReader res = null;
-            Stopwatch a = new Stopwatch();
+            Stopwatch stopwatch = new Stopwatch();
             try
             {
-                a.Start();
+                stopwatch.Start();
                 lock (lockObj)
                 {
                     res = cmd.ExecuteReader();
@@ -453,10 +453,10 @@ namespace Libs
             }
             finally
             {
-                a.Stop();
-                if (delLog != null && a.ElapsedMilliseconds > 30000)
+                stopwatch.Stop();
+                if (delLog != null && stopwatch.ElapsedMilliseconds > 30000)
                 {
-                    delLog(string.Format("Timeout executing safeExec. Time [{0}] SQL [{1}]", a.ElapsedMilliseconds, sql));
+                    delLog(string.Format("Timeout executing safeExec. Time [{0}] SQL [{1}]", stopwatch.ElapsedMilliseconds, sql));
                 }
             }
             cmd.Dispose();
@@ -485,10 +485,10 @@ namespace Libs
             
 
             object res = null;
-            Stopwatch a = new Stopwatch();
+            Stopwatch stopwatch = new Stopwatch();
             try
             {
-                a.Start();
+                stopwatch.Start();
                 lock (lockObj)
                 {
 
@@ -502,10 +502,10 @@ namespace Libs
             }
             finally
             {
-                a.Stop();
-                if (delLog != null && a.ElapsedMilliseconds > 30000)
+                stopwatch.Stop();
+                if (delLog != null && stopwatch.ElapsedMilliseconds > 30000)
                 {
-                    delLog(string.Format("Timeout executing safeExec. Time [{0}] SQL [{1}]", a.ElapsedMilliseconds, sql));
+                    delLog(string.Format("Timeout executing safeExec. Time [{0}] SQL [{1}]", stopwatch.ElapsedMilliseconds, sql));
                 }
             }
             cmd.Dispose();
@@ -523,7 +523,7 @@ namespace Libs
                 throw new System.Exception("Connection is closed.");
             
             
-            Stopwatch aux = new Stopwatch();
+            Stopwatch stopwatch = new Stopwatch();
             try
             {
                 DbCommand cmd = conn.CreateCommand();
@@ -545,7 +545,7 @@ namespace Libs
                 {
                     try
                     {
-                        aux.Start();
+                        stopwatch.Start();
                         res = cmd.ExecuteNonQuery();
                     }
                     catch
@@ -554,12 +554,12 @@ namespace Libs
                     }
                     finally
                     {
-                        aux.Stop();
+                        stopwatch.Stop();
                     }
-                    aux.Reset();
+                    stopwatch.Reset();
                     try
                     {
-                        aux.Start();
+                        stopwatch.Start();
                         // Goes through Query, which calls Open again; that returns early because
                         // the connection is already open.
                         lastId = GetLastId(cmd);
@@ -570,7 +570,7 @@ namespace Libs
                     }
                     finally
                     {
-                        aux.Stop();
+                        stopwatch.Stop();
                     }
                 }
 
@@ -720,7 +720,7 @@ namespace Libs
             }
         }
 
-        protected override int GetLastId(object tmp)
+        protected override int GetLastId(object cmd)
         {
             // @@IDENTITY gives the last identity created in this session, including any made by
             // triggers. The argument is not used.
@@ -730,10 +730,10 @@ namespace Libs
             return System.Convert.ToInt32(dataSet.Tables[0].Rows[0][0]);
         }
 
-        public override string MakeSqlDateTime(System.DateTime datatime)
+        public override string MakeSqlDateTime(System.DateTime dateTime)
         {
             // Style 120 is the ODBC canonical yyyy-mm-dd hh:mi:ss.
-            return "CONVERT(DATETIME,'" + datatime.ToString("yyyy-MM-dd HH:mm:ss") + "',120)";
+            return "CONVERT(DATETIME,'" + dateTime.ToString("yyyy-MM-dd HH:mm:ss") + "',120)";
         }
 
         public override DbParameter MakeImageParam(string paramName, System.Drawing.Image bitmap)
