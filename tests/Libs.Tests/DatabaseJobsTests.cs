@@ -48,7 +48,7 @@ namespace Libs.Tests
             public void LogMessage(string msg, PLogFileLevel logLevel) { }
         }
 
-        // ---- J7 registered POS and settings ----
+        // ---- registered POS and settings ----
 
         [Fact]
         public void RegisteredPosOfAStationAreLoadedWithDeviceAndType()
@@ -132,7 +132,7 @@ namespace Libs.Tests
             Assert.Throws<Exception>(() => db.GetPosType(77));
         }
 
-        // ---- J8 devices ----
+        // ---- devices ----
 
         [Fact]
         public void DevicesAreRegisteredFoundAndUpdated()
@@ -202,7 +202,7 @@ namespace Libs.Tests
             Assert.Equal("0", raw.Query("SELECT InstallCode FROM Station WHERE StationId = " + real).Tables[0].Rows[0][0]);
         }
 
-        // ---- J9 stations and stores ----
+        // ---- stations and stores ----
 
         [Fact]
         public void FirstRegistrationCreatesTheStationAndAttachesThePos()
@@ -245,7 +245,7 @@ namespace Libs.Tests
             Assert.Equal(store, only.Id);
         }
 
-        // ---- J10 filters ----
+        // ---- filters ----
 
         private int Filter(string name, FilterType type, bool active, params int[] posIds)
         {
@@ -322,7 +322,7 @@ namespace Libs.Tests
             Assert.Contains("Error updating Event", noEvent.InnerException.Message);
         }
 
-        // ---- J11 operators, customers, supervisors ----
+        // ---- operators, customers, supervisors ----
 
         [Fact]
         public void OperatorIsInsertedOnceThenUpdated()
@@ -366,7 +366,7 @@ namespace Libs.Tests
             Assert.Throws<ArgumentNullException>(() => db.InsertPersonAndGetId("", "1", DetailTypes.Customer));
         }
 
-        // ---- J12 details and videos ----
+        // ---- details and videos ----
 
         [Fact]
         public void DetailsAndVideosArePersisted()
@@ -392,7 +392,7 @@ namespace Libs.Tests
             Assert.Equal(when.AddSeconds(30), video["VideoEnd"]);
         }
 
-        // ---- J13 centralizer ----
+        // ---- centralizer ----
 
         [Fact]
         public void PosAndEventsAreCentralized()
@@ -433,7 +433,7 @@ namespace Libs.Tests
             Assert.Equal((int)FixedDatabaseIDs.DatabaseAdminId, row["EvaluationId"]);
         }
 
-        // ---- J14 configuration and evaluations ----
+        // ---- configuration and evaluations ----
 
         [Fact]
         public void ConfigurationAndEvaluations()
