@@ -32,11 +32,9 @@ namespace Libs
             if (hModule <= 0)
                 throw new Exception("Falha ao carregar módulo '" + dll + "'");
             
-            IntPtr proc = IntPtr.Zero;
-
             // Each export must be present, or the constructor frees the library, throws and exposes
             // no delegate.
-            proc = NativeMethods.GetProcAddressCS(hModule, "InitializeLog");
+            IntPtr proc = NativeMethods.GetProcAddressCS(hModule, "InitializeLog");
             if (proc != IntPtr.Zero)
                 InternalInitializeLog = (InternalInitializeLogDelegate)Marshal.GetDelegateForFunctionPointer(proc, typeof(InternalInitializeLogDelegate));
             else
@@ -46,7 +44,6 @@ namespace Libs
             }
 
 
-            proc = IntPtr.Zero;
             proc = NativeMethods.GetProcAddressCS(hModule, "Log");
             if (proc != IntPtr.Zero)
                 InternalLogMessage = (InternalLogMessageDelegate)Marshal.GetDelegateForFunctionPointer(proc, typeof(InternalLogMessageDelegate));
@@ -57,7 +54,6 @@ namespace Libs
             }
 
 
-            proc = IntPtr.Zero;
             proc = NativeMethods.GetProcAddressCS(hModule, "LogContext");
             if (proc != IntPtr.Zero)
                 InternalLogContext = (InternalLogContextDelegate)Marshal.GetDelegateForFunctionPointer(proc, typeof(InternalLogContextDelegate));

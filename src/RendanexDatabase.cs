@@ -614,7 +614,6 @@ namespace Libs
                     }
 
                     stationId = Convert.ToInt32(ds.Tables[0].Rows[0][0]);
-                    sql = string.Empty;
                 }
 
                 sql = "Select * from [POS]";
@@ -1084,37 +1083,31 @@ namespace Libs
 
             coreConfs.maxFramesToDiscardPoint = tmp;
 
-            tmp = 0;
             if (!int.TryParse((ds.Tables[0].Rows[0]["MaxTrackPointCount"]).ToString(), out tmp))
                 throw new Exception(String.Format("Error parsing the value {0} to an integer", (ds.Tables[0].Rows[0]["MaxTrackPointCount"]).ToString()));
 
             coreConfs.maxTrackPointCount = tmp;
 
-            tmp = 0;
             if (!int.TryParse((ds.Tables[0].Rows[0]["MinimumAlertInterval"]).ToString(), out tmp))
                 throw new Exception(String.Format("Error parsing the value {0} to an integer", (ds.Tables[0].Rows[0]["MinimumAlertInterval"]).ToString()));
 
             coreConfs.minimumAlertInterval = tmp;
 
-            tmp = 0;
             if (!int.TryParse((ds.Tables[0].Rows[0]["DetailInnerRadius"]).ToString(), out tmp))
                 throw new Exception(String.Format("Error parsing the value {0} to an integer", (ds.Tables[0].Rows[0]["DetailInnerRadius"]).ToString()));
 
             coreConfs.detailInnerRadius = tmp;
 
-            tmp = 0;
             if (!int.TryParse((ds.Tables[0].Rows[0]["MinimumDistance"]).ToString(), out tmp))
                 throw new Exception(String.Format("Error parsing the value {0} to an integer", (ds.Tables[0].Rows[0]["MinimumDistance"]).ToString()));
 
             coreConfs.minimumDistance = tmp;
 
-            tmp = 0;
             if (!int.TryParse((ds.Tables[0].Rows[0]["DetailOuterRadius"]).ToString(), out tmp))
                 throw new Exception(String.Format("Error parsing the value {0} to an integer", (ds.Tables[0].Rows[0]["DetailOuterRadius"]).ToString()));
 
             coreConfs.detailOuterRadius = tmp;
 
-            tmp = 0;
             if (!int.TryParse((ds.Tables[0].Rows[0]["MinPointQuality"]).ToString(), out tmp))
                 throw new Exception(String.Format("Error parsing the value {0} to an integer", (ds.Tables[0].Rows[0]["MinPointQuality"]).ToString()));
 
@@ -1375,10 +1368,9 @@ namespace Libs
             DbData dtName = new DbData(positionName, DbType.AnsiString);
             lst.Add(new SqlParameterDescription(scrText, dtName, string.Empty, string.Empty));
 
-            string sql = "";
             // Inserts the position only if the name is new, then always selects its id. Repeated
             // calls with one name return the same id.
-            sql = @"
+            string sql = @"
                 IF NOT EXISTS (SELECT POSITIONID FROM JOBPOSITION WHERE NAME = @V1)
                 BEGIN
                 INSERT INTO JOBPOSITION (NAME) VALUES (@V1)
