@@ -201,7 +201,7 @@ namespace Libs
                 messageBytes = messageBytes.Skip(8).ToArray();
 
                 step = "DetailType and MacroEventType";
-                detailType = FindMacroEvenTypeAndDetailType(out macroType);
+                detailType = FindMacroEventTypeAndDetailType(out macroType);
             }
             catch (Exception ex)
             {
@@ -223,7 +223,7 @@ namespace Libs
         /// </summary>
         /// <param name="evtType">Macro event type, as output param.</param>
         /// <returns>Detail event type by return.</returns>
-        private DetailTypes FindMacroEvenTypeAndDetailType(out MacroEventTypes evtType)
+        private DetailTypes FindMacroEventTypeAndDetailType(out MacroEventTypes evtType)
         {
             DetailTypes dt = DetailTypes.NullValue;
             evtType = MacroEventTypes.NullValue;

@@ -120,9 +120,9 @@ namespace Libs
 		/// crossed. The other zeros in that column are crossed, and a cell may be crossed more than
 		/// once.
 		/// </summary>
-		private static void EvalMatrixLines(int[][] mat, int order, List<int> rowsToAnalize, ref List<Tuple<int, int>> square, ref List<Tuple<int, int>> cross)
+		private static void EvalMatrixLines(int[][] mat, int order, List<int> rowsToAnalyze, ref List<Tuple<int, int>> square, ref List<Tuple<int, int>> cross)
 		{
-			foreach (int row in rowsToAnalize)
+			foreach (int row in rowsToAnalyze)
 			{
 				List<int> freeZeros = new List<int>();
 				for (int i = 0; i < order; i++)
@@ -153,8 +153,8 @@ namespace Libs
 		{
 			List<Tuple<int, int>> square = new List<Tuple<int, int>>();
 			List<Tuple<int, int>> cross = new List<Tuple<int, int>>();
-			List<int> rowsToAnalize = UtilsStatistics.FormulateListFromOrder(order);
-			UtilsStatistics.EvalMatrixLines(mat, order, rowsToAnalize, ref square, ref cross);
+			List<int> rowsToAnalyze = UtilsStatistics.FormulateListFromOrder(order);
+			UtilsStatistics.EvalMatrixLines(mat, order, rowsToAnalyze, ref square, ref cross);
 			List<int> reEvalLines = UtilsStatistics.GetReEvalLines(square, cross);
 			UtilsStatistics.EvalMatrixLines(mat, order, reEvalLines, ref square, ref cross);
 			List<int> list = UtilsStatistics.FormulateListFromOrder(order);
